@@ -56,7 +56,7 @@ internal static partial class NativeSalePrinter
         return new PrintPreviewDocument
         {
             DocumentName = BuildDocumentName(invoiceNumber, layout),
-            FormatLabel = layout == NativeSalePrintLayout.Thermal ? "Thermal receipt" : "PDF invoice",
+            FormatLabel = layout == NativeSalePrintLayout.ThermalReceipt ? "Thermal receipt" : "PDF invoice",
             Pages = pages
         };
     }
@@ -117,7 +117,7 @@ internal static partial class NativeSalePrinter
             DocumentName = BuildDocumentName(invoiceNumber, layout)
         };
 
-        if (layout == NativeSalePrintLayout.Thermal)
+        if (layout == NativeSalePrintLayout.ThermalReceipt)
         {
             // Thermal receipts use small margins, 0.12 inch on each side, to keep most of the
             // narrow roll usable.
@@ -154,7 +154,7 @@ internal static partial class NativeSalePrinter
         var safeNumber = string.IsNullOrWhiteSpace(invoiceNumber)
             ? "sale"
             : invoiceNumber.Replace('/', '_').Replace('\\', '_').Replace(':', '_');
-        return layout == NativeSalePrintLayout.Thermal
+        return layout == NativeSalePrintLayout.ThermalReceipt
             ? $"Receipt_{safeNumber}"
             : $"Invoice_{safeNumber}";
     }

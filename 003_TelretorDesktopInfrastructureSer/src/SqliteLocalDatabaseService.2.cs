@@ -11,7 +11,7 @@ public sealed partial class SqliteLocalDatabaseService : ILocalDatabaseService
     /// Upserts one offline sale and rewrites its line items; calling it again with the same
     /// SaleUuid replaces the stored lines rather than adding to them.
     /// </summary>
-    public async Task SaveOfflineSaleAsync(OfflineSaleRecord sale, DesktopSession session, CancellationToken cancellationToken = default)
+    public async Task SaveOfflineSaleAsync(DesktopSession session, OfflineSaleRecord sale, CancellationToken cancellationToken = default)
     {
         await using var connection = CreateConnection();
         await connection.OpenAsync(cancellationToken);

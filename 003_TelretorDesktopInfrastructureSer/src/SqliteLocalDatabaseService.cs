@@ -84,10 +84,10 @@ public sealed partial class SqliteLocalDatabaseService : ILocalDatabaseService
         return status;
     }
 
-    public async Task SaveHostedConfigurationSnapshotAsync(
+    public async Task SaveHostedConfigurationAsync(
         string baseUrl,
-        string workspaceSlug,
         PublicConfigEnvelope configuration,
+        string? workspaceSlug = null,
         CancellationToken cancellationToken = default)
     {
         await using var connection = CreateConnection();
@@ -114,8 +114,8 @@ public sealed partial class SqliteLocalDatabaseService : ILocalDatabaseService
                 """;
 
             snapshotCommand.Parameters.AddWithValue("$base_url", scopeKey);
-            snapshotCommand.Parameters.AddWithValue("$app_name", configuration.Instance.AppName);
-            snapshotCommand.Parameters.AddWithValue("$company_name", configuration.Branding.CompanyName);
+            snapshotCommand.Parameters.AddWithValue("$app_name", (object?)configuration.Instance.AppName ?? DBNull.Value);
+            snapshotCommand.Parameters.AddWithValue("$company_name", (object?)configuration.Branding.CompanyName ?? DBNull.Value);
             snapshotCommand.Parameters.AddWithValue("$payload_json", payload);
             snapshotCommand.Parameters.AddWithValue("$saved_at", savedAt);
             await snapshotCommand.ExecuteNonQueryAsync(cancellationToken);

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Telretor.Desktop.Core.Models;
 using Telretor.Desktop.Core.Models.Api;
+using Telretor.Desktop.App.Localization;
 
 namespace Telretor.Desktop.App.ViewModels;
 

@@ -7,6 +7,8 @@ using System.Threading.Tasks;
 using Telretor.Desktop.Core.Exceptions;
 using Telretor.Desktop.Core.Models;
 using Telretor.Desktop.Core.Models.Api;
+using Telretor.Desktop.App.Localization;
+using Telretor.Desktop.App.Services;
 
 namespace Telretor.Desktop.App.ViewModels;
 

@@ -3,6 +3,7 @@ using Telretor.Desktop.Core.Models;
 using Telretor.Desktop.Core.Models.Api;
 using Telretor.Desktop.Core.Services;
 using Telretor.Desktop.App.Services;
+using Telretor.Desktop.App.Localization;
 
 namespace Telretor.Desktop.App.ViewModels;
 

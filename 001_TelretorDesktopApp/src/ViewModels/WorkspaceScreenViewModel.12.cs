@@ -9,7 +9,6 @@ using Avalonia.Controls;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform.Storage;
-using Telretor.Desktop.Core.Helpers;
 using Telretor.Desktop.Core.Models;
 using Telretor.Desktop.Core.Models.Api;
 

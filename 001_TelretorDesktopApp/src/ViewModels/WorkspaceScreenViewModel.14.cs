@@ -2,8 +2,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text.Json;
 using Avalonia.Media;
-using Telretor.Desktop.App.Resources;
-using Telretor.Desktop.Core.Abstractions;
 using Telretor.Desktop.Core.Enums;
 using Telretor.Desktop.Core.Models;
 using Telretor.Desktop.Core.Models.Api;

@@ -3,11 +3,8 @@ using System.Globalization;
 using System.Linq;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
-using Telretor.Desktop.Core.Infrastructure;
 using Telretor.Desktop.Core.Models;
-using Telretor.Desktop.Core.Products;
 using Telretor.Desktop.Core.Services;
-using Telretor.Desktop;
 using Telretor.Desktop.Core.Models.Api;
 using SkiaSharp;
 

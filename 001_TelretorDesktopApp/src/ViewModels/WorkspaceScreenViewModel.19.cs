@@ -193,11 +193,6 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
         };
     }
 
-    private static DateTimeOffset? ParseDate(string value)
-    {
-        return DateTimeOffset.TryParse(value, out var parsed) ? parsed : null;
-    }
-
     /// <summary>
     /// Zero, negative and non-numeric options are rejected, leaving the caller's current page size
     /// in place.

@@ -16,6 +16,7 @@ using LiveChartsCore.SkiaSharpView.Painting;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
+using Telretor.Desktop.App.Localization;
 
 namespace Telretor.Desktop.App.ViewModels;
 

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Text.Json;
 using Avalonia.Controls;
 using Telretor.Desktop.Core.Models.Api;
-using Telretor.Desktop.Core.Models.Changes;
-using Telretor.Desktop.Infrastructure.Api;
 using Avalonia.Media.Imaging;
 using LiveChartsCore;
 using LiveChartsCore.SkiaSharpView;

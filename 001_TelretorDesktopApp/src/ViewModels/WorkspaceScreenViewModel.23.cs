@@ -1,6 +1,5 @@
 using Avalonia;
 using Telretor.Desktop.App.Localization;
-using Telretor.Desktop.Core.Contracts;
 using Telretor.Desktop.Core.Models;
 using Telretor.Desktop.Core.Models.Api;
 using Telretor.Desktop.Core.Services;

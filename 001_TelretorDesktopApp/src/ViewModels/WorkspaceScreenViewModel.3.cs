@@ -3,8 +3,6 @@ using Avalonia.Media;
 using System.Text.Json;
 using Telretor.Desktop.Core.Models;
 using Telretor.Desktop.Core.Models.Api;
-using Telretor.Desktop.Core.Models.Requests;
-using Telretor.Desktop.Infrastructure.Sessions;
 using Telretor.Desktop.App.Localization;
 namespace Telretor.Desktop.App.ViewModels;
 

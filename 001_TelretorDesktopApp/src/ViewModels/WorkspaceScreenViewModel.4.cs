@@ -4,6 +4,8 @@ using Telretor.Desktop.Core.Models;
 using Telretor.Desktop.Core.Services;
 using System;
 using System.Linq;
+using Telretor.Desktop.App.Localization;
+using Telretor.Desktop.App.Services;
 
 namespace Telretor.Desktop.App.ViewModels;
 

@@ -1,6 +1,4 @@
 using Avalonia.Threading;
-using Telretor.Desktop.App.Assets;
-using Telretor.Desktop.Core.Constants;
 using Telretor.Desktop.Core.Models;
 using Telretor.Desktop.Core.Services;
 using Telretor.Desktop.Infrastructure.Services;

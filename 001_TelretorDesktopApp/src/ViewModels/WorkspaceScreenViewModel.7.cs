@@ -7,22 +7,17 @@ using System.Runtime.InteropServices;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
-using Telretor.Desktop.App.Navigation;
-using Telretor.Desktop.Core.Abstractions;
 using Telretor.Desktop.Core.Models;
 using Telretor.Desktop.Core.Models.Api;
-using Telretor.Desktop.Core.Options;
 using Telretor.Desktop.Infrastructure.Http;
-using Telretor.Desktop.Infrastructure.Hardware;
-using Telretor.Desktop.Infrastructure.Local;
 using Telretor.Desktop.Infrastructure.Printing;
-using Telretor.Desktop.Infrastructure.Security;
 using LiveChartsCore;
 using LiveChartsCore.Measure;
 using LiveChartsCore.Painting;
 using LiveChartsCore.SkiaSharpView;
 using LiveChartsCore.SkiaSharpView.Painting.Effects;
 using SkiaSharp;
+using Telretor.Desktop.App.Services;
 
 namespace Telretor.Desktop.App.ViewModels;
 

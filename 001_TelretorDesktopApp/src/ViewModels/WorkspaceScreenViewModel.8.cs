@@ -6,7 +6,6 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Telretor.Desktop.Core.Models;
 using Telretor.Desktop.Core.Models.Api;
-using Telretor.Desktop.Infrastructure.LocalData;
 using Telretor.Desktop.Infrastructure.Services;
 
 namespace Telretor.Desktop.App.ViewModels;

@@ -15,13 +15,13 @@ using System.Threading.Tasks;
 using Telretor.Desktop.App.Services;
 using Telretor.Desktop.Core.Models;
 using Telretor.Desktop.Core.Models.Api;
-using Telretor.Desktop.Infrastructure.Configuration;
 using Telretor.Desktop.Infrastructure.Services;
 using LiveChartsCore;
 using LiveChartsCore.SkiaSharpView;
 using LiveChartsCore.SkiaSharpView.Painting;
 using SkiaSharp;
 using Avalonia.Media;
+using Telretor.Desktop.App.Localization;
 
 namespace Telretor.Desktop.App.ViewModels;
 

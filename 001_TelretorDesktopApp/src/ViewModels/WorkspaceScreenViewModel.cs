@@ -2,6 +2,7 @@ using Avalonia.Media;
 using Telretor.Desktop.Core.Models;
 using Telretor.Desktop.Core.Models.Api;
 using Telretor.Desktop.Core.Services;
+using Telretor.Desktop.App.Localization;
 using LiveChartsCore;
 using System.Reflection;
 

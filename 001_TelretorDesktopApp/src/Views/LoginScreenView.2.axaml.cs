@@ -9,11 +9,6 @@ namespace Telretor.Desktop.App.Views;
 
 public partial class LoginScreenView : UserControl
 {
-    public LoginScreenView()
-    {
-        InitializeComponent();
-    }
-
     private void InitializeComponent() => AvaloniaXamlLoader.Load(this);
 
     /// <summary>

@@ -31,6 +31,7 @@ public partial class LoginScreenView : UserControl
 
     public LoginScreenView()
     {
+        InitializeComponent();
         BuildLayout();
     }
 
@@ -1093,12 +1094,12 @@ public partial class LoginScreenView : UserControl
 
     /// <summary>
     /// Exit prefers the view model so it can run its own shutdown steps. If there is no
-    /// LoginViewModel, it falls back to shutting down the classic desktop lifetime. With no such
+    /// LoginScreenViewModel, it falls back to shutting down the classic desktop lifetime. With no such
     /// lifetime, for example on a single-view platform, the click does nothing.
     /// </summary>
     private void OnExitClicked(object? sender, RoutedEventArgs e)
     {
-        if (DataContext is LoginViewModel viewModel)
+        if (DataContext is LoginScreenViewModel viewModel)
         {
             viewModel.ExitApplication();
             return;

@@ -1,14 +1,40 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Presenters;
+using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
+using Telretor.Desktop.App.ViewModels;
 
 namespace Telretor.Desktop.App.Views;
 
 public partial class LoginScreenView : UserControl
 {
+    /// <summary>
+    /// Each workspace item is drawn by BuildWorkspaceCard, bound to the membership it shows.
+    /// </summary>
+    private static IDataTemplate CreateWorkspaceMembershipTemplate()
+        => new FuncDataTemplate<WorkspaceMembershipOptionViewModel>((_, _) => BuildWorkspaceCard());
+
+    /// <summary>
+    /// A bare container for the workspace chooser: only the named content presenter, so the card
+    /// draws its own highlight and the chooser styles can clear the presenter's background.
+    /// </summary>
+    private static IControlTemplate CreateWorkspaceItemContainerTemplate()
+        => new FuncControlTemplate<ListBoxItem>((_, scope) => new ContentPresenter
+        {
+            Name = "PART_ContentPresenter",
+            [!ContentPresenter.BackgroundProperty] = new TemplateBinding(TemplatedControl.BackgroundProperty),
+            [!ContentPresenter.PaddingProperty] = new TemplateBinding(TemplatedControl.PaddingProperty),
+            [!ContentPresenter.ContentProperty] = new TemplateBinding(ContentControl.ContentProperty),
+            [!ContentPresenter.ContentTemplateProperty] = new TemplateBinding(ContentControl.ContentTemplateProperty),
+            [!ContentPresenter.HorizontalContentAlignmentProperty] = new TemplateBinding(ContentControl.HorizontalContentAlignmentProperty),
+            [!ContentPresenter.VerticalContentAlignmentProperty] = new TemplateBinding(ContentControl.VerticalContentAlignmentProperty)
+        }.RegisterInNameScope(scope));
+
     /// <summary>
     /// Builds one workspace card whose text, colours and border all bind to the DataContext it
     /// inherits, so a single builder serves every workspace item.
