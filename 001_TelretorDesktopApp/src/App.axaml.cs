@@ -2,6 +2,8 @@ using System.Net.Http;
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
+using Avalonia.Threading;
+using Telretor.Desktop.App.Services;
 using Telretor.Desktop.App.ViewModels;
 using Telretor.Desktop.App.Views;
 using Telretor.Desktop.Infrastructure.Http;
@@ -15,6 +17,13 @@ public partial class App : Application
 
     public override void OnFrameworkInitializationCompleted()
     {
+        // A failure a command has already shown to the user is logged instead of closing the program.
+        Dispatcher.UIThread.UnhandledException += (_, e) =>
+        {
+            DesktopErrorLog.Write("unhandled", e.Exception);
+            e.Handled = true;
+        };
+
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
             var viewModel = CreateMainWindowViewModel();

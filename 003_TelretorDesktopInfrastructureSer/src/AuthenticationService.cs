@@ -248,7 +248,7 @@ public sealed class AuthenticationService : IAuthenticationService
             workspaceSlug,
             request.Email.Trim(),
             request.Password,
-            cancellationToken);
+            cancellationToken) ?? throw new DesktopApiException("These offline credentials are not recognised on this workstation.");
 
         settings.ServerUrl = string.IsNullOrWhiteSpace(request.ServerUrl) ? settings.ServerUrl : request.ServerUrl.Trim();
         settings.ResolvedBaseUrl = offline.Session.BaseUrl;

@@ -405,6 +405,12 @@ public sealed class LoginScreenViewModel : ViewModelBase
 
     public RelayCommand DismissNotificationCommand => _dismissNotificationCommand;
 
+    /// <summary>
+    /// Closes the program from the sign-in screen's exit confirmation.
+    /// </summary>
+    public void ExitApplication()
+        => (Avalonia.Application.Current?.ApplicationLifetime as Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime)?.Shutdown();
+
     private bool CanLoginOnline()
     {
         return !string.IsNullOrWhiteSpace(Email)

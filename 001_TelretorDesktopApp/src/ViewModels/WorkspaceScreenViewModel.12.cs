@@ -154,7 +154,7 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
             Status = updatedStatus,
             Notes = existing.Notes,
             CreatedAt = existing.CreatedAtIso
-        }, _themePalette, isPendingSync: true, queuedSyncUuid: queueUuid ?? existing.PendingSyncQueueUuid);
+        }, _themePalette, isPendingSync: true, pendingSyncQueueUuid: queueUuid ?? existing.PendingSyncQueueUuid);
 
         AddOrUpdateTransfer(updated);
 
@@ -780,7 +780,7 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
         {
             // The catalog context is reloaded with force so the composer's unit and type lists
             // match the server before the product loads.
-            await EnsureCatalogContextLoadedAsync(force: true, includeTaxCodes: false);
+            await EnsureCatalogContextLoadedAsync(force: true);
 
             var envelope = await _catalogService.GetProductAsync(Session, Configuration, product.ProductId);
             if (envelope.Product is null)

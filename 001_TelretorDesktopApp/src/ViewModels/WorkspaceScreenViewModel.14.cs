@@ -2,7 +2,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text.Json;
 using Avalonia.Media;
-using Telretor.Desktop.Core.Enums;
 using Telretor.Desktop.Core.Models;
 using Telretor.Desktop.Core.Models.Api;
 

@@ -2,7 +2,6 @@ using System;
 using System.Net.Http;
 using System.Text.Json;
 using Avalonia.Media;
-using Telretor.Desktop.Core.Enums;
 using Telretor.Desktop.Core.Models;
 using Telretor.Desktop.Core.Services;
 using Telretor.Desktop.Infrastructure.Http;

@@ -10,7 +10,6 @@ using LiveChartsCore.SkiaSharpView.Drawing.Geometries;
 using SkiaSharp;
 using Avalonia.Media;
 using Telretor.Desktop.App.Services;
-using Telretor.Desktop.Core.Enums;
 using Telretor.Desktop.Infrastructure.Services;
 
 namespace Telretor.Desktop.App.ViewModels;

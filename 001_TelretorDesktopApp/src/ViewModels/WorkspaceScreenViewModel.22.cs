@@ -514,7 +514,7 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
     /// Opening the history always restarts at the first page.
     /// </summary>
     private void OnLoadSalesHistory()
-        => _ = LoadSalesHistoryAsync(resetToFirstPage: true);
+        => _ = LoadSalesHistoryAsync(resetPage: true);
 
     /// <summary>
     /// Refreshing needs the server, so it stays off in local-only mode and while a load is already

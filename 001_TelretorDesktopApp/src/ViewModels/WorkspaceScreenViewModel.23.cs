@@ -4,7 +4,6 @@ using Telretor.Desktop.Core.Models;
 using Telretor.Desktop.Core.Models.Api;
 using Telretor.Desktop.Core.Services;
 using Telretor.Desktop.Infrastructure;
-using Telretor.Desktop.Infrastructure.Printing;
 using LiveChartsCore;
 using LiveChartsCore.Kernel;
 using LiveChartsCore.Kernel.Sketches;
@@ -79,7 +78,7 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
 
     private void RefreshPurchases()
     {
-        _ = LoadPurchasesAsync(forceRefresh: true);
+        _ = LoadPurchasesAsync(resetPage: false);
     }
 
     private bool CanRefreshPurchases()
@@ -191,7 +190,7 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
 
     private void RefreshSuppliers()
     {
-        _ = LoadSuppliersAsync(forceRefresh: true);
+        _ = LoadSuppliersAsync(resetPage: false);
     }
 
     private bool CanRefreshSuppliers()
@@ -301,7 +300,7 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
 
     private void RefreshExpenses()
     {
-        _ = LoadExpensesAsync(forceRefresh: true);
+        _ = LoadExpensesAsync(resetPage: false);
     }
 
     private bool CanRefreshExpenses()
@@ -377,7 +376,7 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
 
     private void RefreshPayments()
     {
-        _ = LoadPaymentsAsync(forceRefresh: true);
+        _ = LoadPaymentsAsync(resetPage: false);
     }
 
     private bool CanRefreshPayments()
@@ -444,7 +443,7 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
 
     private void RefreshTransfers()
     {
-        _ = LoadTransfersAsync(forceRefresh: true);
+        _ = LoadTransfersAsync(resetPage: false);
     }
 
     private bool CanRefreshTransfers()
@@ -555,7 +554,7 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
     private void RefreshReports()
     {
         // Unlike the other refresh commands, reports are refreshed with force set to false.
-        _ = RefreshReportsAsync(force: false);
+        _ = RefreshReportsAsync(loadSources: false);
     }
 
     private bool CanRefreshReports()

@@ -831,7 +831,7 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
                     // The load is started without awaiting it because a property setter cannot
                     // await. Any exception from it stays on the discarded task instead of reaching
                     // this setter.
-                    _ = LoadPurchasesAsync(reset: false);
+                    _ = LoadPurchasesAsync(resetPage: false);
                 }
             }
         }
@@ -871,7 +871,7 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
                 else
                 {
                     _supplierCurrentPage = 1;
-                    _ = LoadSuppliersAsync(reset: false);
+                    _ = LoadSuppliersAsync(resetPage: false);
                 }
             }
         }
@@ -910,7 +910,7 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
                 else
                 {
                     _expenseCurrentPage = 1;
-                    _ = LoadExpensesAsync(reset: false);
+                    _ = LoadExpensesAsync(resetPage: false);
                 }
             }
         }
@@ -949,7 +949,7 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
                 else
                 {
                     _paymentCurrentPage = 1;
-                    _ = LoadPaymentsAsync(reset: false);
+                    _ = LoadPaymentsAsync(resetPage: false);
                 }
             }
         }
@@ -989,7 +989,7 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
                 else
                 {
                     _transferCurrentPage = 1;
-                    _ = LoadTransfersAsync(reset: false);
+                    _ = LoadTransfersAsync(resetPage: false);
                 }
             }
         }

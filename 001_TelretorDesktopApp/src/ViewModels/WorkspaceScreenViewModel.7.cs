@@ -10,7 +10,6 @@ using Avalonia.Media;
 using Telretor.Desktop.Core.Models;
 using Telretor.Desktop.Core.Models.Api;
 using Telretor.Desktop.Infrastructure.Http;
-using Telretor.Desktop.Infrastructure.Printing;
 using LiveChartsCore;
 using LiveChartsCore.Measure;
 using LiveChartsCore.Painting;

@@ -657,27 +657,27 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
 
                 if (SalesHistoryRows.Count == 0)
                 {
-                    await LoadSalesHistoryAsync(force: true);
+                    await LoadSalesHistoryAsync(resetPage: true);
                 }
 
                 if (ExpenseRows.Count == 0)
                 {
-                    await LoadExpensesAsync(force: true);
+                    await LoadExpensesAsync(resetPage: true);
                 }
 
                 if (PaymentRows.Count == 0)
                 {
-                    await LoadPaymentsAsync(force: true);
+                    await LoadPaymentsAsync(resetPage: true);
                 }
 
                 if (PurchaseRows.Count == 0)
                 {
-                    await LoadPurchasesAsync(force: true);
+                    await LoadPurchasesAsync(resetPage: true);
                 }
 
                 if (SupplierRows.Count == 0)
                 {
-                    await LoadSuppliersAsync(force: true);
+                    await LoadSuppliersAsync(resetPage: true);
                 }
             }
 

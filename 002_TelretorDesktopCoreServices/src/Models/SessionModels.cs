@@ -213,16 +213,6 @@ public sealed class DesktopSession
     public BranchConfigEnvelope? BranchConfiguration { get; set; }
 
     public DesktopShellEnvelope? Shell { get; set; }
-
-    /// <summary>
-    /// Scope label of the session's data (read by the expense module's scope text).
-    /// </summary>
-    public string AppScope { get; set; } = string.Empty;
-
-    /// <summary>
-    /// Workstation label of the session (read by the expense module's scope text).
-    /// </summary>
-    public string Workstation { get; set; } = string.Empty;
 }
 
 public sealed class AuthenticationResult

@@ -1,0 +1,127 @@
+using Avalonia;
+using Avalonia.Headless;
+using Microsoft.AspNetCore.Builder;
+using Telretor.BackOfficeStub;
+using Xunit;
+using DesktopApp = Telretor.Desktop.App.App;
+using Telretor.Desktop.App.ViewModels;
+
+[assembly: AvaloniaTestApplication(typeof(Telretor.Desktop.Tests.TestHarness))]
+
+namespace Telretor.Desktop.Tests;
+
+/// <summary>
+/// Starts the back-office stand-in in-process on a free 127.0.0.1 port and the program's own
+/// composition root against a settings file and local database in a fresh temporary folder.
+/// </summary>
+public sealed class TestHarness : IAsyncDisposable
+{
+    private readonly string _folder;
+
+    private TestHarness(WebApplication stub, string folder)
+    {
+        Stub = stub;
+        _folder = folder;
+        BaseUrl = stub.Urls.First();
+        Main = DesktopApp.CreateMainWindowViewModel(Path.Combine(folder, "settings.json"), Path.Combine(folder, "desktop.db"));
+    }
+
+    public static AppBuilder BuildAvaloniaApp()
+        => AppBuilder.Configure<DesktopApp>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+
+    public WebApplication Stub { get; private set; }
+
+    public string BaseUrl { get; }
+
+    public MainWindowViewModel Main { get; private set; }
+
+    public static async Task<TestHarness> StartAsync()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "telretor-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        var stub = BackOffice.Create(["--urls", "http://127.0.0.1:0"]);
+        await stub.StartAsync();
+        var harness = new TestHarness(stub, folder);
+        await harness.Main.InitializeAsync();
+        return harness;
+    }
+
+    /// <summary>
+    /// Restarts the program on the same settings and local database, as a user reopening it.
+    /// </summary>
+    public async Task RestartProgramAsync()
+    {
+        Main = DesktopApp.CreateMainWindowViewModel(Path.Combine(_folder, "settings.json"), Path.Combine(_folder, "desktop.db"));
+        await Main.InitializeAsync();
+    }
+
+    public async Task StopStubAsync()
+    {
+        await Stub.StopAsync();
+        await Stub.DisposeAsync();
+    }
+
+    /// <summary>
+    /// Configures the server, then signs in online, returning the workspace screen.
+    /// </summary>
+    public async Task<WorkspaceScreenViewModel> SignInAsync(string email = Users.Owner, string password = Users.Password)
+    {
+        var configuration = Assert.IsType<ConfigurationScreenViewModel>(Main.CurrentScreen);
+        configuration.ServerUrl = BaseUrl;
+        configuration.WorkspaceSlug = "demo";
+        configuration.ConnectCommand.Execute(null);
+        var login = await UntilAsync(() => Main.CurrentScreen as LoginScreenViewModel);
+        login.Email = email;
+        login.Password = password;
+        login.OnlineLoginCommand.Execute(null);
+        var workspace = await UntilAsync(() => Main.CurrentScreen as WorkspaceScreenViewModel);
+        await UntilAsync(() => !workspace.IsBusy);
+        return workspace;
+    }
+
+    /// <summary>
+    /// Waits on the UI thread until the value is there (commands run as async void).
+    /// </summary>
+    public static async Task<T> UntilAsync<T>(Func<T?> read, int seconds = 20)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(seconds);
+        while (true)
+        {
+            var value = read();
+            if (value is not null && value is not false)
+            {
+                return value;
+            }
+
+            if (DateTime.UtcNow > deadline)
+            {
+                throw new TimeoutException("The program did not reach the expected state.");
+            }
+
+            await Task.Delay(25);
+        }
+    }
+
+    public static Task UntilAsync(Func<bool> condition, int seconds = 20)
+        => UntilAsync<object>(() => condition() ? true : null, seconds);
+
+    public async ValueTask DisposeAsync()
+    {
+        try
+        {
+            await StopStubAsync();
+        }
+        catch (ObjectDisposedException)
+        {
+        }
+
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        Directory.Delete(_folder, true);
+    }
+}
+
+public static class Users
+{
+    public const string Owner = "owner@demo.test";
+    public const string Password = "secret123";
+}
