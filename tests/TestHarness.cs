@@ -62,21 +62,40 @@ public sealed class TestHarness : IAsyncDisposable
     }
 
     /// <summary>
-    /// Configures the server, then signs in online, returning the workspace screen.
+    /// Configures the server by pairing code, signs in online and pairs the workstation on the
+    /// first sign-in, returning the workspace screen once its first load has finished.
     /// </summary>
-    public async Task<WorkspaceScreenViewModel> SignInAsync(string email = Users.Owner, string password = Users.Password)
+    public async Task<WorkspaceScreenViewModel> SignInAsync(string email = Users.Owner, string password = Users.OwnerPassword)
     {
-        var configuration = Assert.IsType<ConfigurationScreenViewModel>(Main.CurrentScreen);
-        configuration.ServerUrl = BaseUrl;
-        configuration.WorkspaceSlug = "demo";
-        configuration.ConnectCommand.Execute(null);
-        var login = await UntilAsync(() => Main.CurrentScreen as LoginScreenViewModel);
+        var login = await OpenLoginAsync();
         login.Email = email;
         login.Password = password;
         login.OnlineLoginCommand.Execute(null);
+        await UntilAsync(() => Main.CurrentScreen is WorkspaceScreenViewModel || login.IsPairingStage);
+        if (login.IsPairingStage)
+        {
+            login.PairingCode = Users.PairingCode;
+            login.PairWorkspaceCommand.Execute(null);
+        }
+
         var workspace = await UntilAsync(() => Main.CurrentScreen as WorkspaceScreenViewModel);
         await UntilAsync(() => !workspace.IsBusy);
         return workspace;
+    }
+
+    /// <summary>
+    /// Fills the configuration screen with the stand-in's URL and workspace slug.
+    /// </summary>
+    public async Task<LoginScreenViewModel> OpenLoginAsync()
+    {
+        if (Main.CurrentScreen is ConfigurationScreenViewModel configuration)
+        {
+            configuration.ServerUrl = BaseUrl;
+            configuration.WorkspaceSlug = "demo";
+            configuration.ConnectCommand.Execute(null);
+        }
+
+        return await UntilAsync(() => Main.CurrentScreen as LoginScreenViewModel);
     }
 
     /// <summary>
@@ -120,8 +139,14 @@ public sealed class TestHarness : IAsyncDisposable
     }
 }
 
+/// <summary>
+/// Sign-ins seeded by the stand-in (stubs/Seed.cs).
+/// </summary>
 public static class Users
 {
-    public const string Owner = "owner@demo.test";
-    public const string Password = "secret123";
+    public const string Owner = "admin@demo.test";
+    public const string OwnerPassword = "admin123";
+    public const string Manager = "manager@demo.test";
+    public const string ManagerPassword = "manager123";
+    public const string PairingCode = "DEMO-PAIR-2468";
 }
