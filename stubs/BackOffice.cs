@@ -19,13 +19,13 @@ public static partial class BackOffice
         return app;
     }
 
-    // Session, configuration, devices, shell, sync, dashboard, print and web-session routes.
+    // Session, configuration, devices, shell, sync pull/ack/heartbeat, dashboard, update and web-session routes.
     static partial void MapSession(WebApplication app, StubState state);
 
-    // Catalog, POS, customers, inventory and sales routes.
+    // Catalog, POS, customers, inventory, sales, sale print and sync push routes.
     static partial void MapCatalog(WebApplication app, StubState state);
 
-    // Purchases, suppliers, expenses, payments and transfers routes.
+    // Purchases, purchase print, suppliers, expenses, payments and transfers routes.
     static partial void MapBackOffice(WebApplication app, StubState state);
 }
 
