@@ -1,3 +1,4 @@
+// Stand-in for the icon art, which does not ship with the project: icons draw as blank placeholders.
 using Avalonia.Controls;
 using Avalonia.Media;
 
