@@ -18,6 +18,25 @@ namespace Telretor.Desktop.App.Views;
 public partial class WorkspaceScreenView : UserControl
 {
     /// <summary>
+    /// The markup reads the workspace theme as Shell*Brush resources; the view model builds them
+    /// from the workspace's theme, so they are handed on to this view's resources.
+    /// </summary>
+    protected override void OnDataContextChanged(EventArgs e)
+    {
+        base.OnDataContextChanged(e);
+        if (DataContext is ViewModels.WorkspaceScreenViewModel viewModel)
+        {
+            foreach (var property in typeof(ViewModels.WorkspaceScreenViewModel).GetProperties())
+            {
+                if (property.Name.StartsWith("Shell", StringComparison.Ordinal) && property.PropertyType == typeof(IBrush))
+                {
+                    Resources[property.Name] = property.GetValue(viewModel);
+                }
+            }
+        }
+    }
+
+    /// <summary>
     /// Takes the DataContext the window hands it (the workspace view model). After the markup is
     /// loaded, the item templates and DataGrid columns that are built in code are attached to the
     /// named lists and grids of the markup.
