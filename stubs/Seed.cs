@@ -83,7 +83,7 @@ public sealed partial class StubState
 
         PairingCodes.Add("DEMO-PAIR-2468");
 
-        CompanySettings["currency_symbol"] = "$";
+        CompanySettings["currency_symbol"] = "₦";
         CompanySettings["company_address"] = "1 Market Street, Demo City";
         CompanySettings["company_phone"] = "+1 555 0100";
         CompanySettings["company_email"] = "hello@demo.test";

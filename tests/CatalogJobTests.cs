@@ -18,14 +18,14 @@ public sealed class CatalogJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        Open(workspace, "customers");
+        await OpenAsync(workspace, "customers");
 
         workspace.OpenCustomersModuleCommand.Execute(null);
         Assert.True(workspace.ShowCustomerComposer);
         workspace.CustomerComposer.Name = "  Lydia Park ";
         workspace.CustomerComposer.Phone = "+1 555 0199";
         workspace.SaveCustomerCommand.Execute(null);
-        var created = await TestHarness.UntilAsync(() => workspace.Customers.FirstOrDefault(c => c.Name == "Lydia Park"));
+        var created = await TestHarness.UntilAsync(() => workspace.IsBusy ? null : workspace.Customers.FirstOrDefault(c => c.Name == "Lydia Park"));
         Assert.False(workspace.ShowCustomerComposer);
         Assert.Contains(await ServerCustomersAsync(harness, workspace), c => c.Name == "Lydia Park" && c.Phone == "+1 555 0199");
 
@@ -33,22 +33,27 @@ public sealed class CatalogJobTests
         Assert.Equal("Lydia Park", workspace.CustomerComposer.Name);
         workspace.CustomerComposer.Email = "lydia@example.com";
         workspace.SaveCustomerCommand.Execute(null);
-        await TestHarness.UntilAsync(() => workspace.Customers.Any(c => c.Id == created.Id && c.Email == "lydia@example.com"));
+        await TestHarness.UntilAsync(() => workspace.Customers.Any(c => c.Id == created.Id && c.Email == "lydia@example.com") && !workspace.IsBusy);
 
         // Grace Mensah bought twice in cash in the first branch: two sales, two payments.
+        // The Back button follows the command's CanExecuteChanged, as a bound button does.
+        var backEnabled = false;
+        workspace.BackToCustomersCommand.CanExecuteChanged += (_, _) => backEnabled = workspace.BackToCustomersCommand.CanExecute(null);
         var grace = workspace.Customers.Single(c => c.Name == "Grace Mensah");
         workspace.ViewCustomerStatementCommand.Execute(grace);
         var statement = await TestHarness.UntilAsync(() => workspace.IsLoadingCustomerStatement ? null : workspace.ActiveCustomerStatement);
         Assert.Equal("Grace Mensah", statement.CustomerName);
         Assert.Equal(2, statement.Transactions.Count(t => t.DebitAmount > 0m));
         Assert.Equal(2, statement.Transactions.Count(t => t.CreditAmount > 0m));
+        Assert.True(backEnabled);
         workspace.BackToCustomersCommand.Execute(null);
+        Assert.True(workspace.IsCustomersListOpen);
 
         var edited = workspace.Customers.Single(c => c.Id == created.Id);
         workspace.DeleteCustomerCommand.Execute(edited);
         Assert.True(workspace.ShowDeleteCustomerConfirmation);
         workspace.ConfirmDeleteCustomerCommand.Execute(null);
-        await TestHarness.UntilAsync(() => workspace.Customers.All(c => c.Id != created.Id));
+        await TestHarness.UntilAsync(() => workspace.Customers.All(c => c.Id != created.Id) && !workspace.IsBusy);
         Assert.False(workspace.ShowDeleteCustomerConfirmation);
         Assert.DoesNotContain(await ServerCustomersAsync(harness, workspace), c => c.Id == created.Id);
     }
@@ -58,7 +63,7 @@ public sealed class CatalogJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        Open(workspace, "customers");
+        await OpenAsync(workspace, "customers");
         var count = workspace.Customers.Count;
 
         workspace.OpenCustomersModuleCommand.Execute(null);
@@ -68,6 +73,7 @@ public sealed class CatalogJobTests
         Assert.Equal("Enter a customer name before saving.", workspace.NotificationMessage);
         Assert.True(workspace.ShowCustomerComposer);
         Assert.Equal(count, workspace.Customers.Count);
+        workspace.DismissNotificationCommand.Execute(null);
         workspace.CloseCustomerComposerCommand.Execute(null);
 
         // Corner Cafe Ltd bought on credit and has not paid: the server keeps the customer.
@@ -85,7 +91,7 @@ public sealed class CatalogJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        Open(workspace, "products");
+        await OpenAsync(workspace, "products");
 
         workspace.CatalogPrimaryActionCommand.Execute(null);
         await TestHarness.UntilAsync(() => workspace.ShowProductComposer);
@@ -96,7 +102,7 @@ public sealed class CatalogJobTests
         workspace.ProductComposer.CostPrice = 3.00m;
         workspace.ProductComposer.InitialStock = 12m;
         workspace.SaveProductCommand.Execute(null);
-        var product = await TestHarness.UntilAsync(() => workspace.Products.FirstOrDefault(p => p.Name == "Green Tea 20 bags"));
+        var product = await TestHarness.UntilAsync(() => workspace.IsBusy ? null : workspace.Products.FirstOrDefault(p => p.Name == "Green Tea 20 bags"));
         Assert.False(workspace.ShowProductComposer);
         Assert.Equal(12m, product.StockQuantity);
         Assert.Equal(4.50m, product.UnitPrice);
@@ -114,7 +120,7 @@ public sealed class CatalogJobTests
         Assert.Equal("Green Tea 20 bags", workspace.ProductComposer.Name);
         workspace.ProductComposer.SellingPrice = 4.95m;
         workspace.SaveProductCommand.Execute(null);
-        await TestHarness.UntilAsync(() => workspace.Products.Any(p => p.ProductId == product.ProductId && p.UnitPrice == 4.95m));
+        await TestHarness.UntilAsync(() => workspace.Products.Any(p => p.ProductId == product.ProductId && p.UnitPrice == 4.95m) && !workspace.IsBusy);
         Assert.Contains(workspace.FilteredProducts, p => p.ProductId == product.ProductId && p.UnitPrice == 4.95m);
 
         workspace.DeleteCatalogProductCommand.Execute(workspace.Products.Single(p => p.ProductId == product.ProductId));
@@ -130,7 +136,7 @@ public sealed class CatalogJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        Open(workspace, "products");
+        await OpenAsync(workspace, "products");
         var count = workspace.Products.Count;
 
         workspace.CatalogPrimaryActionCommand.Execute(null);
@@ -154,18 +160,18 @@ public sealed class CatalogJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        Open(workspace, "categories");
+        await OpenAsync(workspace, "categories");
 
         workspace.OpenCategoryComposerCommand.Execute(null);
         workspace.CategoryComposer.Name = "Frozen Food";
         workspace.SaveCategoryCommand.Execute(null);
-        var category = await TestHarness.UntilAsync(() => workspace.CatalogCategories.FirstOrDefault(c => c.Name == "Frozen Food"));
+        var category = await TestHarness.UntilAsync(() => workspace.IsBusy ? null : workspace.CatalogCategories.FirstOrDefault(c => c.Name == "Frozen Food"));
         Assert.Contains(workspace.ProductCategoryFilters, f => f.Id == category.Id);
 
         workspace.EditCategoryCommand.Execute(category);
         workspace.CategoryComposer.Name = "Frozen Goods";
         workspace.SaveCategoryCommand.Execute(null);
-        await TestHarness.UntilAsync(() => workspace.CatalogCategories.Any(c => c.Id == category.Id && c.Name == "Frozen Goods"));
+        await TestHarness.UntilAsync(() => workspace.CatalogCategories.Any(c => c.Id == category.Id && c.Name == "Frozen Goods") && !workspace.IsBusy);
         Assert.Contains(workspace.ProductCategoryFilters, f => f.Id == category.Id && f.Name == "Frozen Goods");
 
         workspace.DeleteCategoryCommand.Execute(workspace.CatalogCategories.Single(c => c.Id == category.Id));
@@ -174,21 +180,21 @@ public sealed class CatalogJobTests
         await TestHarness.UntilAsync(() => workspace.CatalogCategories.All(c => c.Id != category.Id) && !workspace.IsBusy);
         Assert.DoesNotContain(workspace.ProductCategoryFilters, f => f.Id == category.Id);
 
-        Open(workspace, "units");
+        await OpenAsync(workspace, "units");
         workspace.OpenUnitComposerCommand.Execute(null);
         workspace.UnitComposer.Name = "Carton";
         workspace.UnitComposer.Symbol = "ctn";
         workspace.SelectedUnitComposerBaseUnit = workspace.CatalogUnits.Single(u => u.Name == "Piece");
         workspace.UnitComposer.ConversionFactor = 24m;
         workspace.SaveUnitCommand.Execute(null);
-        var unit = await TestHarness.UntilAsync(() => workspace.CatalogUnitRecords.FirstOrDefault(u => u.Name == "Carton"));
+        var unit = await TestHarness.UntilAsync(() => workspace.IsBusy ? null : workspace.CatalogUnitRecords.FirstOrDefault(u => u.Name == "Carton"));
         Assert.Equal(24m, unit.ConversionFactor);
         Assert.Contains(workspace.CatalogUnits, u => u.Id == unit.Id);
 
         workspace.EditUnitCommand.Execute(unit);
         workspace.UnitComposer.Symbol = "box";
         workspace.SaveUnitCommand.Execute(null);
-        await TestHarness.UntilAsync(() => workspace.CatalogUnitRecords.Any(u => u.Id == unit.Id && u.Symbol == "box"));
+        await TestHarness.UntilAsync(() => workspace.CatalogUnitRecords.Any(u => u.Id == unit.Id && u.Symbol == "box") && !workspace.IsBusy);
 
         workspace.DeleteUnitCommand.Execute(workspace.CatalogUnitRecords.Single(u => u.Id == unit.Id));
         Assert.True(workspace.ShowDeleteUnitConfirmation);
@@ -202,7 +208,7 @@ public sealed class CatalogJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        Open(workspace, "categories");
+        await OpenAsync(workspace, "categories");
 
         var beverages = workspace.CatalogCategories.Single(c => c.Name == "Beverages");
         workspace.DeleteCategoryCommand.Execute(beverages);
@@ -213,7 +219,7 @@ public sealed class CatalogJobTests
         workspace.DismissNotificationCommand.Execute(null);
         workspace.CancelDeleteCategoryCommand.Execute(null);
 
-        Open(workspace, "units");
+        await OpenAsync(workspace, "units");
         var piece = workspace.CatalogUnitRecords.Single(u => u.Name == "Piece");
         workspace.DeleteUnitCommand.Execute(piece);
         workspace.ConfirmDeleteUnitCommand.Execute(null);
@@ -227,7 +233,7 @@ public sealed class CatalogJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        Open(workspace, "inventory_lookup");
+        await OpenAsync(workspace, "inventory_lookup");
         var water = workspace.Products.Single(p => p.Name == "Bottled Water 75cl");
 
         workspace.OpenInventoryAdjustmentCommand.Execute(water);
@@ -236,7 +242,7 @@ public sealed class CatalogJobTests
         workspace.InventoryAdjustmentComposer.QuantityText = "5";
         workspace.InventoryAdjustmentComposer.Reason = "Delivery recount";
         workspace.SaveInventoryAdjustmentCommand.Execute(null);
-        var adjusted = await TestHarness.UntilAsync(() => workspace.Products.FirstOrDefault(p => p.ProductId == water.ProductId && p.StockQuantity == water.StockQuantity + 5m));
+        var adjusted = await TestHarness.UntilAsync(() => workspace.IsBusy ? null : workspace.Products.FirstOrDefault(p => p.ProductId == water.ProductId && p.StockQuantity == water.StockQuantity + 5m));
         Assert.False(workspace.ShowInventoryAdjustment);
 
         workspace.OpenInventoryHistoryCommand.Execute(adjusted);
@@ -252,7 +258,7 @@ public sealed class CatalogJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        Open(workspace, "inventory_lookup");
+        await OpenAsync(workspace, "inventory_lookup");
         var juice = workspace.Products.Single(p => p.Name == "Orange Juice 1L");
 
         workspace.OpenInventoryAdjustmentCommand.Execute(juice);
@@ -275,10 +281,11 @@ public sealed class CatalogJobTests
         Assert.Equal(juice.StockQuantity, workspace.Products.Single(p => p.ProductId == juice.ProductId).StockQuantity);
     }
 
-    private static void Open(WorkspaceScreenViewModel workspace, string key)
+    private static async Task OpenAsync(WorkspaceScreenViewModel workspace, string key)
     {
         workspace.SelectModuleCommand.Execute(workspace.NavigationSections.SelectMany(s => s.Items).Single(i => i.Key == key));
         Assert.Equal(key, workspace.ActiveDesktopModuleKey);
+        await TestHarness.UntilAsync(() => !workspace.IsBusy);
     }
 
     private static async Task<PosContextEnvelope> ServerPosContextAsync(TestHarness harness, WorkspaceScreenViewModel workspace)

@@ -12,8 +12,10 @@ namespace Telretor.Desktop.Tests;
 /// <summary>
 /// The local store and the sync service as the composition root creates them, on a signed-in session.
 /// </summary>
-public sealed class InfrastructureTests
+public sealed class InfrastructureTests : IDisposable
 {
+    private readonly string _databasePath = Path.Combine(Path.GetTempPath(), "telretor-infra-" + Guid.NewGuid().ToString("N") + ".db");
+
     [AvaloniaFact]
     public async Task A_snapshot_is_read_back_per_branch()
     {
@@ -65,9 +67,15 @@ public sealed class InfrastructureTests
         Assert.Empty(await database.GetPendingSyncMutationsAsync(session));
     }
 
-    private static async Task<SqliteLocalDatabaseService> OpenDatabaseAsync()
+    public void Dispose()
     {
-        var database = new SqliteLocalDatabaseService(Path.Combine(Path.GetTempPath(), "telretor-infra-" + Guid.NewGuid().ToString("N") + ".db"));
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        File.Delete(_databasePath);
+    }
+
+    private async Task<SqliteLocalDatabaseService> OpenDatabaseAsync()
+    {
+        var database = new SqliteLocalDatabaseService(_databasePath);
         await database.InitializeAsync();
         return database;
     }

@@ -18,7 +18,7 @@ public sealed class PosJobTests
         Assert.Equal(3, workspace.FilteredProducts.Count);
         Assert.All(workspace.FilteredProducts, product => Assert.Equal("Snacks", product.CategoryName));
         workspace.SelectProductCategoryFilterCommand.Execute(workspace.ProductCategoryFilters.Single(filter => filter.Id is null));
-        workspace.ProductSearchText = "cola";
+        workspace.ProductSearchText = "cola 50";
         var cola = Assert.Single(workspace.FilteredProducts);
 
         workspace.AddProductCommand.Execute(cola);
@@ -37,13 +37,14 @@ public sealed class PosJobTests
         workspace.SelectPaymentMethodCommand.Execute("card");
         Assert.Equal("card", workspace.SelectedPaymentMethod);
         workspace.PaidAmountText = workspace.GrandTotal.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        var stock = await StockOnStubAsync(harness, workspace, "Cola 50cl");
         var invoice = await CompleteSaleAsync(workspace);
 
         Assert.StartsWith("INV-", invoice);
         Assert.Contains(invoice, workspace.StatusMessage);
         Assert.Empty(workspace.Cart);
-        Assert.Equal(94m, await StockOnStubAsync(harness, workspace, "Cola 50cl"));
-        Assert.Equal(94m, workspace.Products.Single(product => product.Name == "Cola 50cl").StockQuantity);
+        Assert.Equal(stock - 2, await StockOnStubAsync(harness, workspace, "Cola 50cl"));
+        Assert.Equal(stock - 2, workspace.Products.Single(product => product.Name == "Cola 50cl").StockQuantity);
     }
 
     [AvaloniaFact]
@@ -62,20 +63,21 @@ public sealed class PosJobTests
         Assert.Equal("Choose a registered customer for a credit sale.", workspace.NotificationMessage);
         Assert.Single(workspace.Cart);
 
-        // Orange Juice 1L has 4 left at Main Branch; the server's own refusal shows and the cart stays.
+        // More than the branch holds: the server's own refusal shows and the cart stays.
         workspace.SelectPaymentMethodCommand.Execute("cash");
-        var juice = workspace.Products.Single(product => product.Name == "Orange Juice 1L");
-        for (var i = 0; i < 5; i++)
+        var liquid = workspace.Products.Single(product => product.Name == "Dishwashing Liquid");
+        var stock = await StockOnStubAsync(harness, workspace, liquid.Name);
+        for (var i = 0; i <= stock; i++)
         {
-            workspace.AddProductCommand.Execute(juice);
+            workspace.AddProductCommand.Execute(liquid);
         }
 
         workspace.PaidAmountText = "100";
         workspace.CompleteSaleCommand.Execute(null);
         await TestHarness.UntilAsync(() => workspace.NotificationMessage.Contains("Not enough stock"));
-        Assert.Equal("Not enough stock for Orange Juice 1L: 4 left.", workspace.NotificationMessage);
+        Assert.Equal($"Not enough stock for Dishwashing Liquid: {stock:0.##} left.", workspace.NotificationMessage);
         Assert.Equal(2, workspace.Cart.Count);
-        Assert.Equal(4m, await StockOnStubAsync(harness, workspace, "Orange Juice 1L"));
+        Assert.Equal(stock, await StockOnStubAsync(harness, workspace, liquid.Name));
     }
 
     [AvaloniaFact]
@@ -130,13 +132,13 @@ public sealed class PosJobTests
 
         SelectModule(workspace, "sync_monitor");
         Assert.Contains(workspace.FilteredPendingOfflineSales, item => item.Reference == reference);
-        Assert.Contains(workspace.FilteredPendingOfflineSales, item => item.Detail.Contains("Offline Olga") || item.Reference.Contains("Offline Olga"));
-        Assert.Equal(120m, await StockOnStubAsync(harness, workspace, "Bath Soap"));
+        Assert.Contains(workspace.FilteredPendingOfflineSales, item => item.Reference == "Offline Olga");
+        var stock = await StockOnStubAsync(harness, workspace, "Bath Soap");
 
         workspace.RunSyncCommand.Execute("standard");
         await TestHarness.UntilAsync(() => workspace.PendingSyncItems.Count == 0 && !workspace.IsSyncRunning, 30);
         Assert.Empty(workspace.FilteredPendingOfflineSales);
-        Assert.Equal(119m, await StockOnStubAsync(harness, workspace, "Bath Soap"));
+        Assert.Equal(stock - 1, await StockOnStubAsync(harness, workspace, "Bath Soap"));
         var synced = workspace.ReceiptArchive.Single(receipt => receipt.Reference == reference);
         var history = await GetFromStubAsync(harness, workspace, "api/v1/sales/history?search=" + synced.InvoiceNumber);
         Assert.Equal(1, history.GetProperty("sales").GetArrayLength());

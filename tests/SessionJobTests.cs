@@ -63,7 +63,7 @@ public sealed class SessionJobTests
     public async Task Sign_in_offline_with_the_server_down_opens_the_cached_workspace_and_refuses_a_wrong_password()
     {
         await using var harness = await TestHarness.StartAsync();
-        await harness.SignInAsync();
+        var productCount = (await harness.SignInAsync()).Products.Count;
         await harness.StopStubAsync();
         await harness.RestartProgramAsync();
 
@@ -82,8 +82,11 @@ public sealed class SessionJobTests
         login.Password = Users.OwnerPassword;
         login.OfflineLoginCommand.Execute(null);
         var workspace = await TestHarness.UntilAsync(() => harness.Main.CurrentScreen as WorkspaceScreenViewModel);
+        await TestHarness.UntilAsync(() => !workspace.IsBusy);
         Assert.True(workspace.Session.IsOfflineSession);
         Assert.Equal(Users.Owner, workspace.Session.User.Email);
+        Assert.True(productCount > 0);
+        Assert.Equal(productCount, workspace.Products.Count);
     }
 
     [AvaloniaFact]

@@ -729,6 +729,7 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
                 RaisePropertyChanged(nameof(IsCustomersListOpen));
                 RaisePropertyChanged(nameof(ShowCustomerStatementModule));
                 RaisePropertyChanged(nameof(ShowCustomerStatementEmptyState));
+                _backToCustomersCommand.RaiseCanExecuteChanged();
                 RaiseShellProperties();
             }
         }
