@@ -1,4 +1,3 @@
-using System.Net.Http;
 using System.Text.Json;
 using Avalonia.Headless.XUnit;
 using Telretor.Desktop.Core.Models;

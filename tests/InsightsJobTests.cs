@@ -115,6 +115,7 @@ public sealed class InsightsJobTests
         await TestHarness.UntilAsync(() => workspace.UpdateStatusText == "Telretor Desktop is up to date.");
         Assert.False(workspace.UpdateAvailable);
         Assert.Contains("1.0.0", workspace.LatestUpdateVersionText);
+        await TestHarness.UntilAsync(() => SettingsText(harness).Contains("\"languageCode\": \"ha\""));
         await harness.RestartProgramAsync();
         var reopened = await harness.SignInAsync();
         Assert.Equal("ha", reopened.SelectedLanguageOption.Value);
@@ -126,6 +127,22 @@ public sealed class InsightsJobTests
     {
         workspace.SelectModuleCommand.Execute(workspace.NavigationSections.SelectMany(section => section.Items).Single(item => item.Key == key));
         Assert.Equal(key, workspace.ActiveDesktopModuleKey);
+    }
+
+    /// <summary>
+    /// The saved settings file; the language choice is written without being awaited, as a user
+    /// would wait a moment before reopening the program.
+    /// </summary>
+    private static string SettingsText(TestHarness harness)
+    {
+        try
+        {
+            return File.ReadAllText(harness.SettingsPath);
+        }
+        catch (IOException)
+        {
+            return string.Empty;
+        }
     }
 
     private static async Task<string> CompleteSaleAsync(WorkspaceScreenViewModel workspace)

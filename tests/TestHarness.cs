@@ -23,7 +23,7 @@ public sealed class TestHarness : IAsyncDisposable
         Stub = stub;
         _folder = folder;
         BaseUrl = stub.Urls.First();
-        Main = DesktopApp.CreateMainWindowViewModel(Path.Combine(folder, "settings.json"), Path.Combine(folder, "desktop.db"));
+        Main = DesktopApp.CreateMainWindowViewModel(SettingsPath, Path.Combine(folder, "desktop.db"));
     }
 
     public static AppBuilder BuildAvaloniaApp()
@@ -32,6 +32,8 @@ public sealed class TestHarness : IAsyncDisposable
     public WebApplication Stub { get; private set; }
 
     public string BaseUrl { get; }
+
+    public string SettingsPath => Path.Combine(_folder, "settings.json");
 
     public MainWindowViewModel Main { get; private set; }
 
@@ -51,7 +53,7 @@ public sealed class TestHarness : IAsyncDisposable
     /// </summary>
     public async Task RestartProgramAsync()
     {
-        Main = DesktopApp.CreateMainWindowViewModel(Path.Combine(_folder, "settings.json"), Path.Combine(_folder, "desktop.db"));
+        Main = DesktopApp.CreateMainWindowViewModel(SettingsPath, Path.Combine(_folder, "desktop.db"));
         await Main.InitializeAsync();
     }
 
