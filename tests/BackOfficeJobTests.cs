@@ -22,15 +22,15 @@ public sealed class BackOfficeJobTests
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
         using var stub = StandIn(harness, workspace);
-        var walkIn = (await StockListAsync(stub, 1)).First(p => p.Id == 3);
+        var juice = (await StockListAsync(stub, 1)).Single(product => product.Id == 3);
         for (var i = 0; i < 5; i++)
         {
             (await stub.PostAsJsonAsync("api/v1/pos/sale", new PosSaleRequest
             {
                 BranchId = 1,
-                Items = [new PosSaleLineRequest { ProductId = walkIn.Id, ProductUnitId = walkIn.ProductUnitId, Quantity = 1m }],
+                Items = [new PosSaleLineRequest { ProductId = juice.Id, ProductUnitId = juice.ProductUnitId, Quantity = 1m }],
                 PaymentMethod = "cash",
-                PaidAmount = walkIn.SellingPrice
+                PaidAmount = juice.SellingPrice
             }, Web)).EnsureSuccessStatusCode();
         }
 

@@ -305,6 +305,7 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
         _selectedPurchasePageSizeOption = SalesPageSizeOptions.FirstOrDefault(option => option.Value == "20") ?? SalesPageSizeOptions.FirstOrDefault();
         _selectedSupplierPageSizeOption = SalesPageSizeOptions.FirstOrDefault(option => option.Value == "20") ?? SalesPageSizeOptions.FirstOrDefault();
         _selectedExpensePageSizeOption = SalesPageSizeOptions.FirstOrDefault(option => option.Value == "20") ?? SalesPageSizeOptions.FirstOrDefault();
+        _selectedPaymentPageSizeOption = SalesPageSizeOptions.FirstOrDefault(option => option.Value == "20") ?? SalesPageSizeOptions.FirstOrDefault();
         // An empty-string value stands for the "All" filter. It is listed first so that the
         // default selection applies no status filter.
         SalesStatusOptions =
