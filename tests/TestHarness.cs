@@ -8,6 +8,9 @@ using Telretor.Desktop.App.ViewModels;
 
 [assembly: AvaloniaTestApplication(typeof(Telretor.Desktop.Tests.TestHarness))]
 
+// Every test drives the program on the one headless UI thread; run them one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Telretor.Desktop.Tests;
 
 /// <summary>
