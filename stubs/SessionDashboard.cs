@@ -46,10 +46,10 @@ public static partial class BackOffice
                     .Take(5)
                     .Select(sale => new DashboardRecentSaleDto
                     {
-                        Id = sale.Id,
                         InvoiceNumber = sale.InvoiceNumber,
                         CustomerName = sale.CustomerName,
                         TotalAmount = sale.TotalAmount,
+                        PaymentMethod = sale.PaymentMethod,
                         CreatedAt = sale.CreatedAt.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
                     })
                     .ToList(),
@@ -57,10 +57,10 @@ public static partial class BackOffice
                     .OrderBy(product => state.GetStock(product.Id, branchId))
                     .Select(product => new DashboardLowStockAlertDto
                     {
-                        ProductId = product.Id,
                         ProductName = product.Name,
-                        StockQuantity = state.GetStock(product.Id, branchId),
-                        MinimumStockLevel = product.MinStockLevel
+                        Sku = product.Sku,
+                        CurrentStock = state.GetStock(product.Id, branchId),
+                        Shortage = product.MinStockLevel - state.GetStock(product.Id, branchId)
                     })
                     .ToList()
             });

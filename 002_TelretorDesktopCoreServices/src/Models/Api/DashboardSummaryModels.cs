@@ -47,24 +47,27 @@ public sealed class DashboardWeeklySalesDto
 
 public sealed class DashboardRecentSaleDto
 {
-    public int Id { get; set; }
-
     public string InvoiceNumber { get; set; } = string.Empty;
 
     public string CustomerName { get; set; } = string.Empty;
 
     public decimal TotalAmount { get; set; }
 
+    public string PaymentMethod { get; set; } = string.Empty;
+
     public string CreatedAt { get; set; } = string.Empty;
 }
 
 public sealed class DashboardLowStockAlertDto
 {
-    public int ProductId { get; set; }
-
     public string ProductName { get; set; } = string.Empty;
 
-    public decimal StockQuantity { get; set; }
+    public string Sku { get; set; } = string.Empty;
 
-    public decimal MinimumStockLevel { get; set; }
+    public decimal CurrentStock { get; set; }
+
+    /// <summary>
+    /// How far the stock is below the product's low-stock level.
+    /// </summary>
+    public decimal Shortage { get; set; }
 }
