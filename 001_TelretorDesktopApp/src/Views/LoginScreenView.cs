@@ -4,6 +4,7 @@ using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
@@ -51,7 +52,7 @@ public partial class LoginScreenView : UserControl
         // changes with its item rather than being fixed here.
         card.Bind(Border.BackgroundProperty, new Binding("CardBackground"));
         card.Bind(Border.BorderBrushProperty, new Binding("CardBorderBrush"));
-        card.Bind(Border.BorderThicknessProperty, new Binding("CardBorderThickness"));
+        card.Bind(Border.BorderThicknessProperty, new Binding("CardBorderThickness") { Converter = new FuncValueConverter<string, Thickness>(value => Thickness.Parse(value ?? "0")) });
 
         // The first column takes the remaining width for the text, and the Auto column sizes to
         // the action badge, so long details wrap instead of pushing the badge off the card.
