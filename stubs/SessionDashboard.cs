@@ -13,7 +13,7 @@ public static partial class BackOffice
             var branchId = branch_id ?? session.BranchId;
             if (!session.Membership.AllowedBranchIds.Contains(branchId))
             {
-                return SessionFail(403, "You do not have access to that branch.");
+                return Fail("You do not have access to that branch.", 403);
             }
 
             var today = DateTime.Today;

@@ -59,7 +59,7 @@ public static partial class BackOffice
         {
             if (!string.IsNullOrWhiteSpace(workspace) && !IsDemoWorkspace(workspace))
             {
-                return SessionFail(404, $"No workspace named \"{workspace.Trim()}\" exists on this server.");
+                return Fail($"No workspace named \"{workspace.Trim()}\" exists on this server.", 404);
             }
 
             return Results.Json(PublicConfig(state, BaseUrlOf(http)));
@@ -72,7 +72,7 @@ public static partial class BackOffice
             {
                 if (!state.PairingCodes.Contains(code, StringComparer.OrdinalIgnoreCase))
                 {
-                    return SessionFail(404, "This pairing code is not valid or has expired. Generate a new code from the workspace admin page.");
+                    return Fail("This pairing code is not valid or has expired. Generate a new code from the workspace admin page.", 404);
                 }
             }
 
@@ -96,13 +96,13 @@ public static partial class BackOffice
         {
             if (string.IsNullOrWhiteSpace(body.DeviceId))
             {
-                return SessionFail(422, "A device id is required to register this workstation.");
+                return Fail("A device id is required to register this workstation.", 422);
             }
 
             var branchId = body.BranchId ?? session.BranchId;
             if (!session.Membership.AllowedBranchIds.Contains(branchId))
             {
-                return SessionFail(403, "You do not have access to that branch.");
+                return Fail("You do not have access to that branch.", 403);
             }
 
             return SessionOk(DeviceDto(state.RegisterDevice(body.DeviceId.Trim(), body.DeviceName, branchId)));
@@ -112,20 +112,20 @@ public static partial class BackOffice
         {
             if (string.IsNullOrWhiteSpace(body.DeviceId))
             {
-                return SessionFail(422, "A device id is required for offline access.");
+                return Fail("A device id is required for offline access.", 422);
             }
 
             if (!OfflineAllowed(state, session))
             {
-                return SessionFail(403, state.Plan.OfflineSyncEnabled
+                return Fail(state.Plan.OfflineSyncEnabled
                     ? "Offline sign-in is not allowed for this user."
-                    : "Offline sync is not part of this workspace plan.");
+                    : "Offline sync is not part of this workspace plan.", 403);
             }
 
             var branchId = body.BranchId ?? session.BranchId;
             if (!session.Membership.AllowedBranchIds.Contains(branchId))
             {
-                return SessionFail(403, "You do not have access to that branch.");
+                return Fail("You do not have access to that branch.", 403);
             }
 
             var device = state.RegisterDevice(body.DeviceId.Trim(), body.DeviceName, branchId);
@@ -138,7 +138,7 @@ public static partial class BackOffice
         {
             var device = state.Devices.FirstOrDefault(item => item.Uuid == device_id?.Trim());
             return device is null
-                ? SessionFail(404, "This workstation is not registered with the workspace.")
+                ? Fail("This workstation is not registered with the workspace.", 404)
                 : SessionOk(Bootstrap(state, session, device));
         }));
 
@@ -147,7 +147,7 @@ public static partial class BackOffice
             var device = state.Devices.FirstOrDefault(item => item.Uuid == body.DeviceId?.Trim());
             if (device is null)
             {
-                return SessionFail(404, "This workstation is not registered with the workspace.");
+                return Fail("This workstation is not registered with the workspace.", 404);
             }
 
             device.LastSeenAt = DateTimeOffset.UtcNow;
@@ -170,7 +170,7 @@ public static partial class BackOffice
             var device = state.Devices.FirstOrDefault(item => item.Uuid == device_id?.Trim());
             if (device is null)
             {
-                return SessionFail(404, "This workstation is not registered with the workspace.");
+                return Fail("This workstation is not registered with the workspace.", 404);
             }
 
             var branchId = branch_id ?? device.BranchId;
@@ -198,7 +198,7 @@ public static partial class BackOffice
             var device = state.Devices.FirstOrDefault(item => item.Uuid == body.DeviceId?.Trim());
             if (device is null)
             {
-                return SessionFail(404, "This workstation is not registered with the workspace.");
+                return Fail("This workstation is not registered with the workspace.", 404);
             }
 
             device.AcknowledgedSequence = Math.Clamp(body.Sequence, 0, state.StockMoves.Count);
@@ -225,13 +225,13 @@ public static partial class BackOffice
             var target = (body.Target ?? string.Empty).Trim();
             if (target.Length == 0)
             {
-                return SessionFail(422, "Name the admin page to open.");
+                return Fail("Name the admin page to open.", 422);
             }
 
             var module = ShellModules.FirstOrDefault(item => item.Key == target);
             if (module is not null && !CanSee(session.Membership, module))
             {
-                return SessionFail(403, "Your role cannot open this admin page.");
+                return Fail("Your role cannot open this admin page.", 403);
             }
 
             var token = StubState.NewToken();
@@ -270,12 +270,12 @@ public static partial class BackOffice
     {
         if (string.IsNullOrWhiteSpace(body.Email) || string.IsNullOrEmpty(body.Password))
         {
-            return SessionFail(422, "Email and password are required.");
+            return Fail("Email and password are required.", 422);
         }
 
         if (!string.IsNullOrWhiteSpace(body.Workspace) && !IsDemoWorkspace(body.Workspace))
         {
-            return SessionFail(404, $"No workspace named \"{body.Workspace.Trim()}\" exists on this server.");
+            return Fail($"No workspace named \"{body.Workspace.Trim()}\" exists on this server.", 404);
         }
 
         lock (state.Lock)
@@ -283,7 +283,7 @@ public static partial class BackOffice
             var identity = state.Identities.FirstOrDefault(item => string.Equals(item.Email, body.Email.Trim(), StringComparison.OrdinalIgnoreCase));
             if (identity is null || identity.Password != body.Password)
             {
-                return SessionFail(401, "These credentials do not match our records.");
+                return Fail("These credentials do not match our records.", 401);
             }
 
             var memberships = state.Memberships.Where(item => item.IdentityId == identity.Id).ToList();
@@ -292,7 +292,7 @@ public static partial class BackOffice
                 : memberships.Count == 1 ? memberships[0] : null;
             if (body.MembershipId is > 0 && membership is null)
             {
-                return SessionFail(422, "That workspace account is not linked to this sign-in.");
+                return Fail("That workspace account is not linked to this sign-in.", 422);
             }
 
             if (membership is null)
@@ -313,7 +313,7 @@ public static partial class BackOffice
                 branchId = state.BranchCodes.FirstOrDefault(item => string.Equals(item.Value, code, StringComparison.OrdinalIgnoreCase)).Key;
                 if (!membership.AllowedBranchIds.Contains(branchId))
                 {
-                    return SessionFail(422, $"Branch code \"{code}\" is not valid for this account.");
+                    return Fail($"Branch code \"{code}\" is not valid for this account.", 422);
                 }
             }
 
@@ -586,7 +586,7 @@ public static partial class BackOffice
         var session = state.FindSession(http);
         if (session is null)
         {
-            return SessionFail(401, "Sign in again: the session has expired.");
+            return Fail("Sign in again: the session has expired.", 401);
         }
 
         lock (state.Lock)
@@ -594,9 +594,6 @@ public static partial class BackOffice
             return body(session);
         }
     }
-
-    private static IResult SessionFail(int statusCode, string message) =>
-        Results.Json(new { success = false, message }, statusCode: statusCode);
 
     private static IResult SessionOk(object data) =>
         Results.Json(new { success = true, message = (string?)null, data });
