@@ -1,4 +1,3 @@
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Avalonia.Headless.XUnit;
@@ -21,7 +20,7 @@ public sealed class BackOfficeJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        using var stub = StandIn(harness, workspace);
+        using var stub = harness.StandIn(workspace);
         var juice = (await StockListAsync(stub, 1)).Single(product => product.Id == 3);
         for (var i = 0; i < 5; i++)
         {
@@ -34,7 +33,7 @@ public sealed class BackOfficeJobTests
             }, Web)).EnsureSuccessStatusCode();
         }
 
-        Open(workspace, "sales_history");
+        TestHarness.SelectModule(workspace, "sales_history");
         await TestHarness.UntilAsync(() => workspace.SalesHistoryRows.Count == 11);
         workspace.SelectedSalesPageSizeOption = workspace.SalesPageSizeOptions.Single(option => option.Value == "10");
         await TestHarness.UntilAsync(() => workspace.SalesHistoryTotalPages == 2 && workspace.SalesHistoryRows.Count == 10);
@@ -85,7 +84,7 @@ public sealed class BackOfficeJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        Open(workspace, "sales_history");
+        TestHarness.SelectModule(workspace, "sales_history");
         var credit = await TestHarness.UntilAsync(() => workspace.SalesHistoryRows.FirstOrDefault(row => row.CanRecordPayment));
 
         workspace.RecordSalePaymentCommand.Execute(credit);
@@ -94,7 +93,7 @@ public sealed class BackOfficeJobTests
 
         Assert.Equal("Payment amount cannot exceed the balance due.", workspace.NotificationMessage);
         Assert.True(workspace.ShowRecordSalePaymentDialog);
-        using var stub = StandIn(harness, workspace);
+        using var stub = harness.StandIn(workspace);
         var sale = await stub.GetFromJsonAsync<SaleDetailsEnvelope>($"api/v1/sales/{credit.Id}", Web);
         Assert.Equal(0m, sale!.Sale!.PaidAmount);
     }
@@ -104,8 +103,8 @@ public sealed class BackOfficeJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        using var stub = StandIn(harness, workspace);
-        Open(workspace, "purchases");
+        using var stub = harness.StandIn(workspace);
+        TestHarness.SelectModule(workspace, "purchases");
         await TestHarness.UntilAsync(() => workspace.PurchaseRows.Count == 2);
 
         workspace.NewPurchaseOrderCommand.Execute(null);
@@ -143,7 +142,7 @@ public sealed class BackOfficeJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        Open(workspace, "suppliers");
+        TestHarness.SelectModule(workspace, "suppliers");
         await TestHarness.UntilAsync(() => workspace.SupplierRows.Count == 3);
 
         workspace.NewSupplierCommand.Execute(null);
@@ -183,7 +182,7 @@ public sealed class BackOfficeJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        Open(workspace, "expenses");
+        TestHarness.SelectModule(workspace, "expenses");
         await TestHarness.UntilAsync(() => workspace.ExpenseRows.Count == 2);
 
         workspace.NewExpenseCommand.Execute(null);
@@ -215,7 +214,7 @@ public sealed class BackOfficeJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        Open(workspace, "payments");
+        TestHarness.SelectModule(workspace, "payments");
         await TestHarness.UntilAsync(() => workspace.PaymentRows.Count == 7);
 
         async Task RecordAsync(RelayCommand open, string party, string amount)
@@ -253,8 +252,8 @@ public sealed class BackOfficeJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        using var stub = StandIn(harness, workspace);
-        Open(workspace, "transfers");
+        using var stub = harness.StandIn(workspace);
+        TestHarness.SelectModule(workspace, "transfers");
         var seeded = await TestHarness.UntilAsync(() => workspace.TransferRows.SingleOrDefault());
 
         workspace.NewTransferCommand.Execute(null);
@@ -304,7 +303,7 @@ public sealed class BackOfficeJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        Open(workspace, "purchases");
+        TestHarness.SelectModule(workspace, "purchases");
         await TestHarness.UntilAsync(() => workspace.PurchaseRows.Count == 2);
         Assert.False(workspace.ReceivePurchaseCommand.CanExecute(workspace.PurchaseRows.Single(row => !row.CanReceive)));
 
@@ -319,7 +318,7 @@ public sealed class BackOfficeJobTests
 
         Assert.Equal("Enter a quantity above zero for " + line.ProductName + ".", workspace.NotificationMessage);
         Assert.True(workspace.IsPurchaseCreateOpen);
-        using var stub = StandIn(harness, workspace);
+        using var stub = harness.StandIn(workspace);
         var purchases = await stub.GetFromJsonAsync<PurchaseListEnvelope>("api/v1/purchases", Web);
         Assert.Equal(2, purchases!.Pagination.TotalRecords);
     }
@@ -329,7 +328,7 @@ public sealed class BackOfficeJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        Open(workspace, "suppliers");
+        TestHarness.SelectModule(workspace, "suppliers");
         await TestHarness.UntilAsync(() => workspace.SupplierRows.Count == 3);
 
         workspace.NewSupplierCommand.Execute(null);
@@ -345,7 +344,7 @@ public sealed class BackOfficeJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        Open(workspace, "expenses");
+        TestHarness.SelectModule(workspace, "expenses");
         await TestHarness.UntilAsync(() => workspace.ExpenseRows.Count == 2);
 
         workspace.ExpenseDateFrom = new DateTimeOffset(DateTime.Today);
@@ -368,8 +367,8 @@ public sealed class BackOfficeJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        using var stub = StandIn(harness, workspace);
-        Open(workspace, "transfers");
+        using var stub = harness.StandIn(workspace);
+        TestHarness.SelectModule(workspace, "transfers");
         var seeded = await TestHarness.UntilAsync(() => workspace.TransferRows.SingleOrDefault());
 
         workspace.NewTransferCommand.Execute(null);
@@ -395,19 +394,6 @@ public sealed class BackOfficeJobTests
         Assert.Equal("approved", workspace.ActiveTransferDetails!.StatusValue);
         Assert.Equal(stockBefore, await StockAsync(stub, 3, 1));
         Assert.Equal(18m, await StockAsync(stub, 3, 2));
-    }
-
-    private static void Open(WorkspaceScreenViewModel workspace, string key)
-        => workspace.SelectModuleCommand.Execute(workspace.NavigationSections.SelectMany(section => section.Items).Single(item => item.Key == key));
-
-    /// <summary>
-    /// An HTTP client on the stand-in with the signed-in user's token, to see what the server holds.
-    /// </summary>
-    private static HttpClient StandIn(TestHarness harness, WorkspaceScreenViewModel workspace)
-    {
-        var client = new HttpClient { BaseAddress = new Uri(harness.BaseUrl) };
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", workspace.Session.AccessToken);
-        return client;
     }
 
     private static async Task<List<PosProductDto>> StockListAsync(HttpClient stub, int branchId)

@@ -1,4 +1,3 @@
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Avalonia.Headless.XUnit;
@@ -283,15 +282,13 @@ public sealed class CatalogJobTests
 
     private static async Task OpenAsync(WorkspaceScreenViewModel workspace, string key)
     {
-        workspace.SelectModuleCommand.Execute(workspace.NavigationSections.SelectMany(s => s.Items).Single(i => i.Key == key));
-        Assert.Equal(key, workspace.ActiveDesktopModuleKey);
+        TestHarness.SelectModule(workspace, key);
         await TestHarness.UntilAsync(() => !workspace.IsBusy);
     }
 
     private static async Task<PosContextEnvelope> ServerPosContextAsync(TestHarness harness, WorkspaceScreenViewModel workspace)
     {
-        using var client = new HttpClient { BaseAddress = new Uri(harness.BaseUrl) };
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", workspace.Session.AccessToken);
+        using var client = harness.StandIn(workspace);
         return (await client.GetFromJsonAsync<PosContextEnvelope>("api/v1/pos/context", new JsonSerializerOptions(JsonSerializerDefaults.Web)))!;
     }
 

@@ -18,23 +18,23 @@ public sealed class InsightsJobTests
         Assert.NotEmpty(workspace.DashboardTransactionSeries);
         var transactions = int.Parse(workspace.TransactionsValue);
 
-        SelectModule(workspace, "pos");
+        TestHarness.SelectModule(workspace, "pos");
         await TestHarness.UntilAsync(() => workspace.Products.Count > 0);
         workspace.AddProductCommand.Execute(workspace.Products.Single(product => product.Name == "Cola 50cl"));
         workspace.PaidAmountText = workspace.GrandTotal.ToString(System.Globalization.CultureInfo.InvariantCulture);
-        var invoice = await CompleteSaleAsync(workspace);
+        var invoice = await TestHarness.CompleteSaleAsync(workspace);
 
-        SelectModule(workspace, "dashboard");
+        TestHarness.SelectModule(workspace, "dashboard");
         workspace.RefreshCommand.Execute(null);
         await TestHarness.UntilAsync(() => !workspace.IsBusy && workspace.RecentSales.Any(sale => sale.InvoiceNumber == invoice));
         Assert.Equal(transactions + 1, int.Parse(workspace.TransactionsValue));
         Assert.Contains($"{transactions + 1} transactions", workspace.DashboardSummaryText);
 
-        SelectModule(workspace, "analytics");
+        TestHarness.SelectModule(workspace, "analytics");
         Assert.Contains(workspace.LowStockAlerts.Count.ToString(), workspace.AnalyticsLowStockSummary);
         Assert.NotEmpty(workspace.AnalyticsTransactionSeries);
         Assert.Matches("[1-9]", workspace.AnalyticsTotalSalesValue);
-        SelectModule(workspace, "activity_summary");
+        TestHarness.SelectModule(workspace, "activity_summary");
         Assert.True(workspace.IsActivitySummaryModule);
     }
 
@@ -61,7 +61,7 @@ public sealed class InsightsJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        SelectModule(workspace, "reports");
+        TestHarness.SelectModule(workspace, "reports");
         await TestHarness.UntilAsync(() => workspace.SalesHistoryRows.Count > 0 && !workspace.IsBusy);
 
         foreach (var card in workspace.ReportCards)
@@ -99,7 +99,7 @@ public sealed class InsightsJobTests
     {
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
-        SelectModule(workspace, "workstation_settings");
+        TestHarness.SelectModule(workspace, "workstation_settings");
 
         Assert.Empty(workspace.InstalledPrinters);
         Assert.True(workspace.ShowInstalledPrintersEmptyState);
@@ -119,14 +119,8 @@ public sealed class InsightsJobTests
         await harness.RestartProgramAsync();
         var reopened = await harness.SignInAsync();
         Assert.Equal("ha", reopened.SelectedLanguageOption.Value);
-        SelectModule(reopened, "workstation_settings");
+        TestHarness.SelectModule(reopened, "workstation_settings");
         Assert.Empty(reopened.InstalledPrinters);
-    }
-
-    private static void SelectModule(WorkspaceScreenViewModel workspace, string key)
-    {
-        workspace.SelectModuleCommand.Execute(workspace.NavigationSections.SelectMany(section => section.Items).Single(item => item.Key == key));
-        Assert.Equal(key, workspace.ActiveDesktopModuleKey);
     }
 
     /// <summary>
@@ -143,13 +137,5 @@ public sealed class InsightsJobTests
         {
             return string.Empty;
         }
-    }
-
-    private static async Task<string> CompleteSaleAsync(WorkspaceScreenViewModel workspace)
-    {
-        workspace.CompleteSaleCommand.Execute(null);
-        var status = await TestHarness.UntilAsync(() =>
-            workspace.Cart.Count == 0 && !workspace.IsBusy && workspace.StatusMessage.Contains("Sale ") ? workspace.StatusMessage : null);
-        return status.Split(' ', '/').Last(word => word.StartsWith("INV-")).TrimEnd('.');
     }
 }

@@ -1,4 +1,3 @@
-using System.Net.Http.Headers;
 using System.Text.Json;
 using Avalonia.Headless.XUnit;
 using Telretor.Desktop.App.ViewModels;
@@ -38,7 +37,7 @@ public sealed class PosJobTests
         Assert.Equal("card", workspace.SelectedPaymentMethod);
         workspace.PaidAmountText = workspace.GrandTotal.ToString(System.Globalization.CultureInfo.InvariantCulture);
         var stock = await StockOnStubAsync(harness, workspace, "Cola 50cl");
-        var invoice = await CompleteSaleAsync(workspace);
+        var invoice = await TestHarness.CompleteSaleAsync(workspace);
 
         Assert.StartsWith("INV-", invoice);
         Assert.Contains(invoice, workspace.StatusMessage);
@@ -126,11 +125,11 @@ public sealed class PosJobTests
 
         workspace.AddProductCommand.Execute(workspace.Products.Single(product => product.Name == "Bath Soap"));
         workspace.PaidAmountText = "5";
-        var reference = await CompleteSaleAsync(workspace);
+        var reference = await TestHarness.CompleteSaleAsync(workspace);
         Assert.StartsWith("OFF-", reference);
         Assert.Single(workspace.PendingOfflineSales);
 
-        SelectModule(workspace, "sync_monitor");
+        TestHarness.SelectModule(workspace, "sync_monitor");
         Assert.Contains(workspace.FilteredPendingOfflineSales, item => item.Reference == reference);
         Assert.Contains(workspace.FilteredPendingOfflineSales, item => item.Reference == "Offline Olga");
         var stock = await StockOnStubAsync(harness, workspace, "Bath Soap");
@@ -157,13 +156,13 @@ public sealed class PosJobTests
         var workspace = await OpenPosAsync(harness);
         workspace.AddProductCommand.Execute(workspace.Products.Single(product => product.Name == "Bath Soap"));
         workspace.PaidAmountText = "5";
-        var invoice = await CompleteSaleAsync(workspace);
+        var invoice = await TestHarness.CompleteSaleAsync(workspace);
         workspace.ToggleOfflineSaveModeCommand.Execute(null);
         workspace.AddProductCommand.Execute(workspace.Products.Single(product => product.Name == "Bath Soap"));
         workspace.PaidAmountText = "5";
-        var pending = await CompleteSaleAsync(workspace);
+        var pending = await TestHarness.CompleteSaleAsync(workspace);
 
-        SelectModule(workspace, "receipt_center");
+        TestHarness.SelectModule(workspace, "receipt_center");
         Assert.Contains(workspace.FilteredReceiptArchive, receipt => receipt.InvoiceNumber == invoice);
         workspace.ReceiptArchiveSearchText = invoice;
         var receipt = Assert.Single(workspace.FilteredReceiptArchive);
@@ -189,7 +188,7 @@ public sealed class PosJobTests
         var workspace = await OpenPosAsync(harness);
         workspace.AddProductCommand.Execute(workspace.Products.Single(product => product.Name == "Bath Soap"));
         workspace.PaidAmountText = "5";
-        var invoice = await CompleteSaleAsync(workspace);
+        var invoice = await TestHarness.CompleteSaleAsync(workspace);
 
         Assert.True(workspace.ShowSalePrintChoiceDialog);
         Assert.Contains(invoice, workspace.SalePrintChoiceSummary);
@@ -205,27 +204,9 @@ public sealed class PosJobTests
     private static async Task<WorkspaceScreenViewModel> OpenPosAsync(TestHarness harness)
     {
         var workspace = await harness.SignInAsync();
-        SelectModule(workspace, "pos");
+        TestHarness.SelectModule(workspace, "pos");
         await TestHarness.UntilAsync(() => workspace.Products.Count > 0);
         return workspace;
-    }
-
-    private static void SelectModule(WorkspaceScreenViewModel workspace, string key)
-    {
-        workspace.SelectModuleCommand.Execute(workspace.NavigationSections.SelectMany(section => section.Items).Single(item => item.Key == key));
-        Assert.Equal(key, workspace.ActiveDesktopModuleKey);
-    }
-
-    /// <summary>
-    /// Completes the sale in the cart and returns the invoice number or local reference the
-    /// screen reports.
-    /// </summary>
-    private static async Task<string> CompleteSaleAsync(WorkspaceScreenViewModel workspace)
-    {
-        workspace.CompleteSaleCommand.Execute(null);
-        var status = await TestHarness.UntilAsync(() =>
-            workspace.Cart.Count == 0 && !workspace.IsBusy && workspace.StatusMessage.Contains("Sale ") ? workspace.StatusMessage : null);
-        return status.Split(' ', '/').Last(word => word.StartsWith("INV-") || word.StartsWith("OFF-")).TrimEnd('.');
     }
 
     private static async Task<decimal> StockOnStubAsync(TestHarness harness, WorkspaceScreenViewModel workspace, string productName)
@@ -238,8 +219,7 @@ public sealed class PosJobTests
 
     private static async Task<JsonElement> GetFromStubAsync(TestHarness harness, WorkspaceScreenViewModel workspace, string path)
     {
-        using var client = new HttpClient { BaseAddress = new Uri(harness.BaseUrl) };
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", workspace.Session.AccessToken);
+        using var client = harness.StandIn(workspace);
         using var document = JsonDocument.Parse(await client.GetStringAsync(path));
         return document.RootElement.Clone();
     }

@@ -95,15 +95,15 @@ public sealed class SessionJobTests
         await using var harness = await TestHarness.StartAsync();
         var workspace = await harness.SignInAsync();
 
-        Select(workspace, "admin_overview");
+        TestHarness.SelectModule(workspace, "admin_overview");
         Assert.True(workspace.IsAdminOverviewModule);
         Assert.Equal("3 users / 2 branches / 3 roles / " + workspace.AdminProductsCount + " products", workspace.AdminOverviewSummary);
 
-        Select(workspace, "admin_users");
+        TestHarness.SelectModule(workspace, "admin_users");
         Assert.True(workspace.IsAdminUsersModule);
         Assert.Equal("3", workspace.AdminUsersCount);
 
-        Select(workspace, "admin_subscription");
+        TestHarness.SelectModule(workspace, "admin_subscription");
         Assert.True(workspace.IsAdminSubscriptionModule);
         Assert.Equal("Business", workspace.SubscriptionPlanSummary);
         Assert.Equal("Offline sync is enabled for approved desktop flows.", workspace.OfflineReadinessSummary);
@@ -156,7 +156,4 @@ public sealed class SessionJobTests
         Assert.Equal(string.Empty, configuration.WorkspaceSlug);
         Assert.Equal("No hosted client has been configured on this workstation yet.", configuration.LastConfiguredSummary);
     }
-
-    private static void Select(WorkspaceScreenViewModel workspace, string moduleKey)
-        => workspace.SelectModuleCommand.Execute(workspace.NavigationSections.SelectMany(section => section.Items).Single(item => item.Key == moduleKey));
 }

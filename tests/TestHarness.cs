@@ -1,3 +1,4 @@
+using System.Net.Http.Headers;
 using Avalonia;
 using Avalonia.Headless;
 using Microsoft.AspNetCore.Builder;
@@ -101,6 +102,37 @@ public sealed class TestHarness : IAsyncDisposable
         }
 
         return await UntilAsync(() => Main.CurrentScreen as LoginScreenViewModel);
+    }
+
+    /// <summary>
+    /// Opens a module from the sidebar, as a user clicks it.
+    /// </summary>
+    public static void SelectModule(WorkspaceScreenViewModel workspace, string key)
+    {
+        workspace.SelectModuleCommand.Execute(workspace.NavigationSections.SelectMany(section => section.Items).Single(item => item.Key == key));
+        Assert.Equal(key, workspace.ActiveDesktopModuleKey);
+    }
+
+    /// <summary>
+    /// Completes the sale in the cart and returns the invoice number or local reference the
+    /// screen reports.
+    /// </summary>
+    public static async Task<string> CompleteSaleAsync(WorkspaceScreenViewModel workspace)
+    {
+        workspace.CompleteSaleCommand.Execute(null);
+        var status = await UntilAsync(() =>
+            workspace.Cart.Count == 0 && !workspace.IsBusy && workspace.StatusMessage.Contains("Sale ") ? workspace.StatusMessage : null);
+        return status.Split(' ', '/').Last(word => word.StartsWith("INV-") || word.StartsWith("OFF-")).TrimEnd('.');
+    }
+
+    /// <summary>
+    /// An HTTP client on the stand-in with the signed-in user's token, to see what the server holds.
+    /// </summary>
+    public HttpClient StandIn(WorkspaceScreenViewModel workspace)
+    {
+        var client = new HttpClient { BaseAddress = new Uri(BaseUrl) };
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", workspace.Session.AccessToken);
+        return client;
     }
 
     /// <summary>
