@@ -106,6 +106,7 @@ public sealed class BackOfficeJobTests
         using var stub = harness.StandIn(workspace);
         TestHarness.SelectModule(workspace, "purchases");
         await TestHarness.UntilAsync(() => workspace.PurchaseRows.Count == 2);
+        var filter = TestHarness.ButtonFor(workspace.FilterPurchasesCommand);
 
         workspace.NewPurchaseOrderCommand.Execute(null);
         await TestHarness.UntilAsync(() => workspace.IsPurchaseCreateOpen);
@@ -119,6 +120,7 @@ public sealed class BackOfficeJobTests
         Assert.Equal(25m, workspace.PurchaseOrderTotal);
         workspace.SavePurchaseOrderCommand.Execute(null);
         await TestHarness.UntilAsync(() => workspace.IsPurchaseListOpen && workspace.PurchaseRows.Count == 3 && !workspace.IsBusy);
+        Assert.True(filter.IsEffectivelyEnabled);
 
         var order = workspace.PurchaseRows.Single(row => row.SupplierName == "Prime Household Supplies");
         Assert.Equal(5m, order.PaidAmount);
@@ -129,12 +131,15 @@ public sealed class BackOfficeJobTests
         await TestHarness.UntilAsync(() => workspace.IsPurchaseDetailsOpen && workspace.ActivePurchaseDetails?.Id == order.Id);
         Assert.Equal(line.ProductName, Assert.Single(workspace.ActivePurchaseDetails!.Items).ProductName);
         Assert.Single(workspace.ActivePurchaseDetails.Payments);
+        workspace.PrintPurchaseOrderCommand.Execute(workspace.ActivePurchaseDetails);
+        await TestHarness.UntilAsync(() => workspace.NotificationMessage.Contains("Windows workstations only"));
 
         var stockBefore = await StockAsync(stub, line.ProductId, 1);
         workspace.ReceivePurchaseCommand.Execute(order);
         await TestHarness.UntilAsync(() => workspace.ActivePurchaseDetails is { CanReceive: false } && !workspace.IsBusy);
         Assert.Equal(stockBefore + 10m, await StockAsync(stub, line.ProductId, 1));
         Assert.False(workspace.PurchaseRows.Single(row => row.Id == order.Id).CanReceive);
+        Assert.True(filter.IsEffectivelyEnabled);
     }
 
     [AvaloniaFact]
@@ -144,6 +149,8 @@ public sealed class BackOfficeJobTests
         var workspace = await harness.SignInAsync();
         TestHarness.SelectModule(workspace, "suppliers");
         await TestHarness.UntilAsync(() => workspace.SupplierRows.Count == 3);
+        var newSupplier = TestHarness.ButtonFor(workspace.NewSupplierCommand);
+        var filter = TestHarness.ButtonFor(workspace.FilterSuppliersCommand);
 
         workspace.NewSupplierCommand.Execute(null);
         workspace.SupplierComposer.Name = "Lagoon Paper Co";
@@ -151,6 +158,7 @@ public sealed class BackOfficeJobTests
         workspace.SaveSupplierCommand.Execute(null);
         var created = await TestHarness.UntilAsync(() => workspace.SupplierRows.FirstOrDefault(row => row.Name == "Lagoon Paper Co"));
         Assert.False(workspace.ShowSupplierComposer);
+        Assert.True(newSupplier.IsEffectivelyEnabled);
 
         workspace.EditSupplierCommand.Execute(created);
         Assert.Equal("+234 804 555 0404", workspace.SupplierComposer.Phone);
@@ -158,12 +166,14 @@ public sealed class BackOfficeJobTests
         workspace.SaveSupplierCommand.Execute(null);
         await TestHarness.UntilAsync(() => workspace.SupplierRows.Any(row => row.Id == created.Id && row.ContactPerson == "Tunde Ade"));
         Assert.Equal(4, workspace.SupplierRows.Count);
+        Assert.True(filter.IsEffectivelyEnabled);
 
         var fresh = workspace.SupplierRows.Single(row => row.Name == "Fresh Farm Foods");
         workspace.ViewSupplierStatementCommand.Execute(fresh);
         await TestHarness.UntilAsync(() => workspace.ShowSupplierStatementContent);
         Assert.Equal(fresh.Balance, workspace.ActiveSupplierStatement!.CurrentBalance);
         Assert.Equal(["Opening balance", "Purchase order (received)"], workspace.ActiveSupplierStatement.Transactions.Take(2).Select(entry => entry.Description));
+        Assert.Equal(workspace.ActiveSupplierStatement.CurrentBalanceDisplay, workspace.ActiveSupplierStatement.Transactions[^1].BalanceDisplay);
         workspace.BackToSuppliersCommand.Execute(null);
 
         var edited = workspace.SupplierRows.Single(row => row.Id == created.Id);
@@ -184,6 +194,7 @@ public sealed class BackOfficeJobTests
         var workspace = await harness.SignInAsync();
         TestHarness.SelectModule(workspace, "expenses");
         await TestHarness.UntilAsync(() => workspace.ExpenseRows.Count == 2);
+        var newExpense = TestHarness.ButtonFor(workspace.NewExpenseCommand);
 
         workspace.NewExpenseCommand.Execute(null);
         workspace.ExpenseComposer.Category = "Supplies";
@@ -192,6 +203,7 @@ public sealed class BackOfficeJobTests
         workspace.SaveExpenseCommand.Execute(null);
         await TestHarness.UntilAsync(() => workspace.ExpenseRows.Count == 3 && !workspace.IsBusy);
         Assert.Equal(137.5m, workspace.ExpensePeriodTotal);
+        Assert.True(newExpense.IsEffectivelyEnabled);
 
         workspace.ExpenseDateFrom = new DateTimeOffset(DateTime.Today.AddDays(-4));
         workspace.FilterExpensesCommand.Execute(null);
@@ -219,12 +231,14 @@ public sealed class BackOfficeJobTests
 
         async Task RecordAsync(RelayCommand open, string party, string amount)
         {
+            var button = TestHarness.ButtonFor(open);
             open.Execute(null);
             workspace.PaymentComposer.SelectedParty = workspace.PaymentParties.Single(choice => choice.Name == party);
             workspace.PaymentComposer.AmountText = amount;
             workspace.SavePaymentCommand.Execute(null);
             await TestHarness.UntilAsync(() => workspace.StatusMessage.EndsWith(party + ".") && !workspace.IsBusy);
             Assert.False(workspace.ShowPaymentComposer);
+            Assert.True(button.IsEffectivelyEnabled);
         }
 
         await RecordAsync(workspace.ReceivePaymentCommand, "Corner Cafe Ltd", "20");
@@ -255,6 +269,7 @@ public sealed class BackOfficeJobTests
         using var stub = harness.StandIn(workspace);
         TestHarness.SelectModule(workspace, "transfers");
         var seeded = await TestHarness.UntilAsync(() => workspace.TransferRows.SingleOrDefault());
+        var viewSeeded = TestHarness.ButtonFor(workspace.ViewTransferCommand, seeded);
 
         workspace.NewTransferCommand.Execute(null);
         workspace.SelectedTransferSourceBranch = workspace.TransferBranches.Single(branch => branch.Id == 1);
@@ -266,6 +281,7 @@ public sealed class BackOfficeJobTests
         await TestHarness.UntilAsync(() => workspace.TransferRows.Count == 2 && !workspace.IsBusy);
         var transfer = workspace.TransferRows.Single(row => row.Id != seeded.Id);
         Assert.Equal("requested", transfer.StatusValue);
+        Assert.True(viewSeeded.IsEffectivelyEnabled);
 
         workspace.ViewTransferCommand.Execute(transfer);
         await TestHarness.UntilAsync(() => workspace.ShowTransferDetails && workspace.ActiveTransferDetails is { HasItems: true });
@@ -273,9 +289,10 @@ public sealed class BackOfficeJobTests
 
         var mainBefore = await StockAsync(stub, 5, 1);
         var secondBefore = await StockAsync(stub, 5, 2);
+        var actionButtons = new[] { "approve", "dispatch", "receive" }.ToDictionary(action => action, action => TestHarness.ButtonFor(workspace.TransferActionCommand, action));
         foreach (var (action, status) in new[] { ("approve", "approved"), ("dispatch", "dispatched"), ("receive", "received") })
         {
-            Assert.True(workspace.TransferActionCommand.CanExecute(action));
+            Assert.True(actionButtons[action].IsEffectivelyEnabled);
             workspace.TransferActionCommand.Execute(action);
             await TestHarness.UntilAsync(() => workspace.ActiveTransferDetails?.StatusValue == status && !workspace.IsBusy);
             if (action == "dispatch")

@@ -144,7 +144,9 @@ public sealed class PosJobTests
         var customers = await GetFromStubAsync(harness, workspace, "api/v1/pos/context");
         Assert.Contains(customers.GetProperty("customers").EnumerateArray(), customer => customer.GetProperty("name").GetString() == "Offline Olga");
 
+        var heartbeat = TestHarness.ButtonFor(workspace.RefreshHeartbeatCommand);
         workspace.ToggleOfflineSaveModeCommand.Execute(null);
+        Assert.True(heartbeat.IsEffectivelyEnabled);
         workspace.RefreshHeartbeatCommand.Execute(null);
         await TestHarness.UntilAsync(() => workspace.StatusMessage.Contains("Heartbeat sent successfully"));
     }

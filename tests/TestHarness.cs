@@ -1,5 +1,7 @@
 using System.Net.Http.Headers;
+using System.Windows.Input;
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Headless;
 using Microsoft.AspNetCore.Builder;
 using Telretor.BackOfficeStub;
@@ -111,6 +113,17 @@ public sealed class TestHarness : IAsyncDisposable
     {
         workspace.SelectModuleCommand.Execute(workspace.NavigationSections.SelectMany(section => section.Items).Single(item => item.Key == key));
         Assert.Equal(key, workspace.ActiveDesktopModuleKey);
+    }
+
+    /// <summary>
+    /// A button bound to the command in a shown window: as on the screen, it re-reads whether it
+    /// is enabled only when the command announces a change.
+    /// </summary>
+    public static Button ButtonFor(ICommand command, object? parameter = null)
+    {
+        var button = new Button { Command = command, CommandParameter = parameter };
+        new Window { Content = button }.Show();
+        return button;
     }
 
     /// <summary>

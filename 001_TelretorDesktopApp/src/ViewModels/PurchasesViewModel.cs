@@ -512,8 +512,10 @@ public sealed class SupplierStatementViewModel
         SupplierName = Supplier?.Name ?? "Supplier Statement";
         CurrentBalance = envelope.CurrentBalance;
         CurrentBalanceDisplay = moneyFormatter(CurrentBalance);
+        // The running balance starts at zero and is carried through the rows in the order listed.
+        var runningBalance = 0m;
         Transactions = envelope.Transactions
-            .Select(transaction => new SupplierStatementTransactionViewModel(transaction, moneyFormatter))
+            .Select(transaction => new SupplierStatementTransactionViewModel(transaction, moneyFormatter, ref runningBalance))
             .ToList();
     }
 

@@ -6,13 +6,15 @@ namespace Telretor.Desktop.App.ViewModels;
 
 /// <summary>
 /// One display row of a supplier statement; every field is formatted once in the constructor and
-/// never changes.
+/// never changes. It advances the caller's running balance by reference, so construction order
+/// decides every balance shown.
 /// </summary>
 public sealed class SupplierStatementTransactionViewModel
 {
     public SupplierStatementTransactionViewModel(
         SupplierStatementTransactionDto transaction,
-        Func<decimal, string> moneyFormatter)
+        Func<decimal, string> moneyFormatter,
+        ref decimal runningBalance)
     {
         // An unparseable date string is shown as given rather than dropped, so the row never shows
         // a blank date.
@@ -33,14 +35,18 @@ public sealed class SupplierStatementTransactionViewModel
 
         // Only debit or purchase fills this column and only credit or payment fills the next; any
         // other type leaves both as "-".
-        DebitDisplay = Type.Equals("debit", StringComparison.OrdinalIgnoreCase) || Type.Equals("purchase", StringComparison.OrdinalIgnoreCase)
+        var isDebit = Type.Equals("debit", StringComparison.OrdinalIgnoreCase) || Type.Equals("purchase", StringComparison.OrdinalIgnoreCase);
+        var isCredit = Type.Equals("credit", StringComparison.OrdinalIgnoreCase) || Type.Equals("payment", StringComparison.OrdinalIgnoreCase);
+        DebitDisplay = isDebit
             ? moneyFormatter(transaction.Amount)
             : "-";
-        CreditDisplay = Type.Equals("credit", StringComparison.OrdinalIgnoreCase) || Type.Equals("payment", StringComparison.OrdinalIgnoreCase)
+        CreditDisplay = isCredit
             ? moneyFormatter(transaction.Amount)
             : "-";
-        // The balance column shows this entry's own amount, whatever its type.
-        BalanceDisplay = moneyFormatter(transaction.Amount);
+        // The balance column carries the running balance from row to row, as on the customer
+        // statement: a debit or purchase raises it, a credit or payment lowers it.
+        runningBalance += isDebit ? transaction.Amount : isCredit ? -transaction.Amount : 0m;
+        BalanceDisplay = moneyFormatter(runningBalance);
     }
 
     public string DateDisplay { get; }

@@ -18,7 +18,8 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
 {
     /// <summary>
     /// Re-evaluates enabled state for the commands and dependent labels across catalogue,
-    /// customers, sync, workstation, sales history, printing and reports. It is called after any
+    /// customers, sync, workstation, sales history, printing, reports and the back-office modules
+    /// (purchases, suppliers, expenses, payments, transfers). It is called after any
     /// state change that can flip a button or its busy caption, so a new command that depends on
     /// shared busy or dialog state belongs in this list.
     /// </summary>
@@ -148,6 +149,11 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
         // without a dashboard refresh.
         RaiseSalesHistoryProperties();
         RaiseReportProperties();
+        RaisePurchaseProperties();
+        RaiseSupplierProperties();
+        RaiseExpenseProperties();
+        RaisePaymentProperties();
+        RaiseTransferProperties();
     }
 
     /// <summary>

@@ -159,6 +159,7 @@ public sealed partial class WorkspaceScreenViewModel
 
         OfflineSaveModeEnabled = !OfflineSaveModeEnabled;
         RaiseCatalogCommandStates();
+        _refreshHeartbeatCommand.RaiseCanExecuteChanged();
         _toggleOfflineSaveModeCommand.RaiseCanExecuteChanged();
         _runSyncCommand.RaiseCanExecuteChanged();
         if (OfflineSaveModeEnabled)
