@@ -86,8 +86,10 @@ public sealed class TestHarness : IAsyncDisposable
             login.PairWorkspaceCommand.Execute(null);
         }
 
+        // The sign-in stays busy until the workspace has run its first load (refresh, catalog and
+        // heartbeat), which it starts after the workspace is already on screen.
         var workspace = await UntilAsync(() => Main.CurrentScreen as WorkspaceScreenViewModel);
-        await UntilAsync(() => !workspace.IsBusy);
+        await UntilAsync(() => !login.IsBusy && !workspace.IsBusy);
         return workspace;
     }
 
