@@ -375,16 +375,16 @@ public static partial class BackOffice
                 return Fail("Supplier not found.", 404);
             }
 
-            var branchId = BranchOf(context, state);
+            // The supplier's balance spans every branch, so the rows do too.
             var entries = new List<(DateTimeOffset At, SupplierStatementTransactionDto Row)>();
             if (supplier.OpeningBalance != 0m)
             {
                 entries.Add((supplier.CreatedAt, new SupplierStatementTransactionDto { Reference = "OPENING", Description = "Opening balance", Type = "debit", Amount = supplier.OpeningBalance }));
             }
 
-            entries.AddRange(state.Purchases.Where(p => p.SupplierId == supplierId && p.BranchId == branchId).Select(p =>
+            entries.AddRange(state.Purchases.Where(p => p.SupplierId == supplierId).Select(p =>
                 (p.CreatedAt, new SupplierStatementTransactionDto { Reference = p.Reference, Description = $"Purchase order ({p.Status})", Type = "purchase", Amount = p.TotalAmount })));
-            entries.AddRange(state.SupplierPayments.Where(p => p.SupplierId == supplierId && p.BranchId == branchId).Select(p =>
+            entries.AddRange(state.SupplierPayments.Where(p => p.SupplierId == supplierId).Select(p =>
                 (p.CreatedAt, new SupplierStatementTransactionDto
                 {
                     Reference = p.Reference,

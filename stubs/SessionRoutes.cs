@@ -207,16 +207,19 @@ public static partial class BackOffice
 
         app.MapGet("api/v1/desktop/shell", (HttpContext http) => WithSession(http, state, session => Results.Json(Shell(state, session, BaseUrlOf(http)))));
 
-        app.MapGet("api/v1/desktop/update", (HttpContext http, string? current_version) => WithSession(http, state, _ =>
+        // The latest version comes from the DesktopLatestVersion setting (e.g. --DesktopLatestVersion 1.1.0).
+        app.MapGet("api/v1/desktop/update", (HttpContext http, IConfiguration settings, string? current_version) => WithSession(http, state, _ =>
         {
-            var latest = Version.Parse(DesktopLatestVersion);
+            var latestText = settings["DesktopLatestVersion"] ?? DesktopLatestVersion;
+            var latest = Version.Parse(latestText);
             var available = Version.TryParse(current_version, out var current) && current < latest;
             return Results.Json(new DesktopUpdateEnvelope
             {
                 Success = true,
                 UpdateAvailable = available,
-                LatestVersion = DesktopLatestVersion,
-                ReleaseNotes = available ? $"Telretor Desktop {DesktopLatestVersion}." : null
+                LatestVersion = latestText,
+                DownloadUrl = available ? $"{BaseUrlOf(http)}/downloads/telretor-desktop-{latestText}" : null,
+                ReleaseNotes = available ? $"Telretor Desktop {latestText}." : null
             });
         }));
 

@@ -123,6 +123,18 @@ public sealed class InsightsJobTests
         Assert.Empty(reopened.InstalledPrinters);
     }
 
+    [AvaloniaFact]
+    public async Task Check_for_updates_shows_a_newer_version_with_its_download_address()
+    {
+        await using var harness = await TestHarness.StartAsync("--DesktopLatestVersion", "9.0.0");
+        var workspace = await harness.SignInAsync();
+        workspace.CheckForUpdatesCommand.Execute(null);
+        await TestHarness.UntilAsync(() => workspace.UpdateAvailable);
+        Assert.Equal("AVAILABLE", workspace.UpdateBadgeText);
+        Assert.Equal("Latest version: 9.0.0", workspace.LatestUpdateVersionText);
+        Assert.Equal(harness.BaseUrl + "/downloads/telretor-desktop-9.0.0", workspace.UpdateDownloadUrl);
+    }
+
     /// <summary>
     /// The saved settings file; the language choice is written without being awaited, as a user
     /// would wait a moment before reopening the program.

@@ -57,6 +57,8 @@ public sealed class SessionJobTests
         Assert.Equal(Users.Manager, workspace.Session.User.Email);
         Assert.Equal("Second Branch", workspace.Session.Branch.Name);
         Assert.False(workspace.Session.IsOfflineSession);
+        await TestHarness.UntilAsync(() => !login.IsBusy);
+        Assert.Equal("Hosted server reachable. Sync can continue.", workspace.SyncConnectionText);
     }
 
     [AvaloniaFact]
@@ -82,8 +84,9 @@ public sealed class SessionJobTests
         login.Password = Users.OwnerPassword;
         login.OfflineLoginCommand.Execute(null);
         var workspace = await TestHarness.UntilAsync(() => harness.Main.CurrentScreen as WorkspaceScreenViewModel);
-        await TestHarness.UntilAsync(() => !workspace.IsBusy);
+        await TestHarness.UntilAsync(() => !login.IsBusy && !workspace.IsBusy);
         Assert.True(workspace.Session.IsOfflineSession);
+        Assert.Equal("Offline session active. Manual sync requires signing in online first.", workspace.SyncConnectionText);
         Assert.Equal(Users.Owner, workspace.Session.User.Email);
         Assert.True(productCount > 0);
         Assert.Equal(productCount, workspace.Products.Count);

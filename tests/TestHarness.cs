@@ -43,11 +43,11 @@ public sealed class TestHarness : IAsyncDisposable
 
     public MainWindowViewModel Main { get; private set; }
 
-    public static async Task<TestHarness> StartAsync()
+    public static async Task<TestHarness> StartAsync(params string[] stubSettings)
     {
         var folder = Path.Combine(Path.GetTempPath(), "telretor-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
-        var stub = BackOffice.Create(["--urls", "http://127.0.0.1:0"]);
+        var stub = BackOffice.Create(["--urls", "http://127.0.0.1:0", .. stubSettings]);
         await stub.StartAsync();
         var harness = new TestHarness(stub, folder);
         await harness.Main.InitializeAsync();

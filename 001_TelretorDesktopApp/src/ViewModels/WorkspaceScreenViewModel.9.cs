@@ -279,6 +279,10 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
         {
             await RefreshHeartbeatAsync();
         }
+
+        // One automatic probe replaces the start text of the connection status; in local-only mode
+        // it reports the offline state without a network call.
+        await ProbeHostedConnectionAsync();
     }
 
     private void BuildShellCollections()
