@@ -65,7 +65,7 @@ internal static class DesktopImageLoader
 
     private static string? ResolveUrl(string rawUrl, string? baseUrl)
     {
-        if (Uri.TryCreate(rawUrl, UriKind.Absolute, out var absolute))
+        if (Uri.TryCreate(rawUrl, UriKind.Absolute, out var absolute) && !absolute.IsFile)
         {
             return absolute.ToString();
         }
