@@ -23,9 +23,9 @@ public sealed partial class WorkspaceScreenViewModel : ViewModelBase
         }
 
         TaxEnabled = context.Settings.TaxEnabled;
-        // ToDictionary throws on duplicate category ids; RebuildCategoryFilters dedupes by id, but
-        // this map does not.
-        var categoryMap = context.Categories.ToDictionary(category => category.Id, category => category.Name);
+        // Duplicate category ids are collapsed with the first entry winning, as RebuildCategoryFilters
+        // does.
+        var categoryMap = context.Categories.GroupBy(category => category.Id).ToDictionary(group => group.Key, group => group.First().Name);
         Products.Clear();
         foreach (var item in context.Products.OrderBy(product => product.Name, StringComparer.OrdinalIgnoreCase))
         {
