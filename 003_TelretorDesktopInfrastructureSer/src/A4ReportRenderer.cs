@@ -52,7 +52,7 @@ internal sealed class A4ReportRenderer
         }
 
         var graphics = e.Graphics;
-        graphics.PageUnit = GraphicsUnit.Pixel;
+        graphics.PageUnit = GraphicsUnit.Display;
         graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 
         using var titleFont = new Font("Segoe UI", 18, FontStyle.Bold);
@@ -83,6 +83,9 @@ internal sealed class A4ReportRenderer
         // Keep 38 pixels clear above the bottom margin for the footer, which DrawFooter places at
         // Bottom - 30.
         var footerLimit = bounds.Bottom - 38;
+        // The first page already holds the summary cards, so a row that does not fit there still
+        // moves on to the next page.
+        var pageHasContent = _pageNumber == 1;
 
         while (_tableIndex < _report.Tables.Count)
         {
@@ -108,6 +111,7 @@ internal sealed class A4ReportRenderer
             if (table.Rows.Count == 0)
             {
                 top = DrawEmptyRow(graphics, bounds, top, bodyFont, mutedBrush, rulePen);
+                pageHasContent = true;
                 _tableIndex++;
                 _rowIndex = 0;
                 top += 18;
@@ -118,18 +122,20 @@ internal sealed class A4ReportRenderer
             {
                 var row = table.Rows[_rowIndex];
                 var rowHeight = MeasureReportRowHeight(graphics, table, row, bodyFont, bounds.Width);
-                // A row is never split across pages. A row taller than the whole printable area
-                // would never fit, and a new page would be requested every time.
-                if (top + rowHeight > footerLimit)
+                // A row is never split across pages. A row that does not fit even as the first row
+                // on a page is drawn cut off at the footer, since a new page would not help.
+                if (top + rowHeight > footerLimit && pageHasContent)
                 {
                     DrawFooter(graphics, bounds, smallFont, mutedBrush, rulePen);
                     e.HasMorePages = true;
                     return;
                 }
 
+                rowHeight = Math.Min(rowHeight, footerLimit - top);
                 DrawReportRow(graphics, bounds, top, rowHeight, table, row, bodyFont, textBrush, mutedBrush, rulePen);
                 top += rowHeight;
                 _rowIndex++;
+                pageHasContent = true;
             }
 
             _tableIndex++;
