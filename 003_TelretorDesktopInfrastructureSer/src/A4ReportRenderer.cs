@@ -227,8 +227,8 @@ internal sealed class A4ReportRenderer
         top += 26;
 
         // Cards are laid out in one to four columns. For example, with 6 metrics there are 4
-        // columns, so the cards fill 2 rows, and on a 737-pixel width each card is (737 - 42) / 4
-        // = 173 pixels wide.
+        // columns, so the cards fill 2 rows, and on the 1085-unit landscape width each card is
+        // (1085 - 42) / 4 = 260 units wide.
         var columns = Math.Min(4, Math.Max(1, _report.Metrics.Count));
         const int spacing = 14;
         var cardWidth = (bounds.Width - (spacing * (columns - 1))) / columns;
@@ -428,8 +428,8 @@ internal sealed class A4ReportRenderer
             ];
         }
 
-        // Any column count other than 5 or 6 gets equal widths. For example, 4 columns on a
-        // 737-pixel width are 184.25 pixels each.
+        // Any column count other than 5 or 6 gets equal widths. For example, 4 columns on the
+        // 1085-unit landscape width are 271.25 units each.
         return Enumerable.Repeat((float)fullWidth / columnCount, columnCount).ToArray();
     }
 }

@@ -81,7 +81,7 @@ internal static partial class NativeReportPrinter
             {
                 Margins = new Margins(42, 42, 42, 42),
                 Landscape = true,
-                PaperSize = new PaperSize("A4 Landscape", 1169, 827),
+                PaperSize = new PaperSize("A4", 827, 1169),
             },
         };
 
