@@ -15,6 +15,7 @@ public sealed partial class SqliteLocalDatabaseService : ILocalDatabaseService
     {
         await using var connection = CreateConnection();
         await connection.OpenAsync(cancellationToken);
+        await using var transaction = connection.BeginTransaction();
 
         // Round-trip "O" format keeps timestamps as sortable ISO 8601 text with offset.
         var now = DateTimeOffset.UtcNow.ToString("O");
@@ -86,8 +87,8 @@ ON CONFLICT(sale_uuid) DO UPDATE SET
             await deleteLines.ExecuteNonQueryAsync(cancellationToken);
         }
 
-        // The header, delete and line inserts run without a shared transaction, so a failure or
-        // cancellation partway can leave a sale with only some of its lines.
+        // The header, delete and line inserts run in one shared transaction, so a failure or
+        // cancellation partway rolls back the whole save.
         for (var index = 0; index < sale.Request.Items.Count; index++)
         {
             var item = sale.Request.Items[index];
@@ -105,5 +106,7 @@ VALUES ($sale_uuid, $line_no, $product_id, $product_unit_id, $quantity, $payload
             lineCommand.Parameters.AddWithValue("$payload_json", JsonSerializer.Serialize(item, SerializerOptions));
             await lineCommand.ExecuteNonQueryAsync(cancellationToken);
         }
+
+        await transaction.CommitAsync(cancellationToken);
     }
 }
